@@ -1,0 +1,241 @@
+using System;
+using System.Globalization;
+using System.Windows.Threading;
+using System.Windows.Browser;
+
+using Microsoft.Msn.Toolbar.Common.ToolbarControls;
+using Microsoft.Msn.Toolbar.Search.Config;
+using Microsoft.Msn.PlatformExtension;
+
+namespace Microsoft.Msn.Toolbar.Search.Tasks
+{
+    /// <summary>
+    /// Sends the analytics ping once per report interval and keeps the next due time in encrypted
+    /// storage so the schedule survives restarts.
+    /// </summary>
+    [System.CLSCompliant(false)]
+    public class AtlasDailyReportTask
+    {
+        private DispatcherTimer timer = new DispatcherTimer();
+        private long reportInterval;
+        private DateTime nextReportTime;
+        private Storage storage;
+        private SystemInformation systemInfo;
+        private bool doDailyPing;
+        private bool lastPingSuccessful = true;
+        
+        /// <summary>
+        /// Public constructor. Retrieves any settings necessary to set up the timer.
+        /// </summary>
+        public AtlasDailyReportTask(Storage storage, SystemInformation systemInfo)
+        {
+            this.storage = storage;
+            this.systemInfo = systemInfo;
+            
+            // The interval is in milliseconds; it is added with AddMilliseconds when the next due
+            // time is set.
+            this.reportInterval = SettingsConfig.Instance.AtlasPingSettings.DailyReportInterval; 
+        }
+
+        /// <summary>
+        /// Clean up before exiting
+        /// </summary>
+        internal void CleanUp()
+        {
+            this.StopTimer();
+            // Unhooking the handler lets a later Start attach it again without firing twice.
+            this.timer.Tick -= TimerTick;
+
+            this.storage = null;
+            this.systemInfo = null;
+        }
+
+        /// <summary>
+        /// Begin tracking the daily report interval
+        /// </summary>
+        internal void Start()
+        {
+            this.timer.Tick += TimerTick;
+
+            bool decryption = true;
+
+            string nextReportTimeCached = this.storage.GetStringValue(AppStrings.DailyAtlasPingStoragePath,
+                AppStrings.DailyPingNextReportTimeFileName, decryption);
+
+            if (!string.IsNullOrEmpty(nextReportTimeCached))
+            {
+                // The cached due time is published as found at load, before it may be replaced.
+                this.systemInfo.WriteAppIsolated(AppStrings.DailyAtlasPingDoneOnLoad, nextReportTimeCached);
+            }
+
+            // An empty or unreadable cached value leaves nextReportTime at DateTime.MinValue,
+            // which is treated as already due.
+            DateTime.TryParse(nextReportTimeCached, CultureInfo.InvariantCulture, DateTimeStyles.None, out this.nextReportTime);
+
+            DateTime current = DateTime.Now;
+
+            if (this.nextReportTime == DateTime.MinValue || DateTime.Compare(nextReportTime, current) <= 0) // If expired
+            {
+                // StopTimer clears doDailyPing, so a report that is due at load does not send a
+                // ping; it only schedules the next due time and marks the last ping unsuccessful.
+                this.StopTimer();
+                this.SendDailyReport();
+            }
+            else
+            { 
+                // Start the report timer
+                this.StartTimer();
+            }
+        }
+
+        /// <summary>
+        /// Returns null when the host, its object directory or the lookup is missing or throws.
+        /// </summary>
+        private static ScriptObject GetSearchAppRemoteObject()
+        {
+            ScriptObject searchApp = null;
+
+            // Search box script runs in IE's context
+            try
+            {
+                if (PlatformApplicationBase.NativeHost != null && PlatformApplicationBase.NativeHost.ObjectDirectory != null)
+                {
+                    searchApp = PlatformApplicationBase.NativeHost.ObjectDirectory.FindNode("NODETYPE_SEARCHAPP", "NAMESPACE_SEARCHAPP") as ScriptObject;
+                }
+            }
+            catch (Exception)
+            {
+                searchApp = null;
+            }
+
+            return searchApp;
+        }
+
+        /// <summary>
+        /// Helper method to start the timer
+        /// </summary>
+        private void StartTimer()
+        {
+            DateTime current = DateTime.Now;
+            TimeSpan delay = this.nextReportTime.Subtract(current);
+
+            // If the due time is still ahead the timer waits exactly the remaining time; e.g. due
+            // at 10:00 and now 09:30 gives a 30 minute interval.
+            if (delay.TotalSeconds > 0)
+            {
+                this.timer.Interval = delay;
+            }
+            else
+            {
+                // add one to interval report day for this scenario
+                this.nextReportTime = current.AddMilliseconds(this.reportInterval);
+
+                bool encryption = true;
+
+                // check cached value before assign to it.
+                string nextReportTimeCached = this.storage.GetStringValue(AppStrings.DailyAtlasPingStoragePath,
+                    AppStrings.DailyPingNextReportTimeFileName, encryption);
+
+                // Only when nothing is cached yet is the current time stored, so a value exists
+                // for the next load.
+                if (string.IsNullOrEmpty(nextReportTimeCached))
+                {
+                    this.storage.SetStringValue(AppStrings.DailyAtlasPingStoragePath,
+                        AppStrings.DailyPingNextReportTimeFileName, current.ToString(CultureInfo.InvariantCulture),
+                        encryption);
+                }
+
+                // The new due time is persisted only after a sent ping and only when the search
+                // app object is found; otherwise storage keeps the older time and a restart treats
+                // the report as due.
+                if (this.lastPingSuccessful)
+                {
+                    bool searchAppMessageSink = false;
+                    // Check the message sink to determine if the script from the firstPC-page1has loaded
+                    // If its not loaded - just ignore the future event
+                    // If the script is not called, the message sink returns NULL
+                    // If the page the script was loaded on is unloaded, but not the application, the reference to function returns an empty script object
+                    ScriptObject searchApp = GetSearchAppRemoteObject();
+
+                    if (searchApp != null)
+                    {
+                        searchApp = null;
+                        searchAppMessageSink = true;
+                    }
+
+                    // Sign of no fathers first run scenario
+                    if (searchAppMessageSink)
+                    {
+                    encryption = true;
+                    
+                    this.storage.SetStringValue(AppStrings.DailyAtlasPingStoragePath,
+                            AppStrings.DailyPingNextReportTimeFileName, this.nextReportTime.ToString(CultureInfo.InvariantCulture),
+                            encryption);
+
+                        this.systemInfo.WriteAppIsolated(AppStrings.DailyAtlasPingDoneOnLoad,
+                            this.nextReportTime.ToString(CultureInfo.InvariantCulture));
+                    }
+                }
+
+                // set interval remaining
+                System.TimeSpan diff = this.nextReportTime.Subtract(current);
+                this.timer.Interval = diff;
+            }
+            this.timer.Start();
+        }
+
+        /// <summary>
+        /// Helper method to stop the timer
+        /// </summary>
+        private void StopTimer()
+        {
+            this.doDailyPing = false;
+            this.timer.Stop();
+        }
+
+        /// <summary>
+        /// Delegate called after the daily report interval has elapsed
+        /// </summary>
+        private void TimerTick(object sender, EventArgs e)
+        {
+            // A tick that arrives before the due time only restarts the timer for the rest;
+            // doDailyPing is set so the ping is sent once the time is reached.
+            this.StopTimer();
+            this.doDailyPing = true;
+
+            DateTime current = DateTime.Now;
+
+            if (this.nextReportTime.Subtract(current).TotalSeconds > 0)
+            {
+                StartTimer();
+            }
+            else
+            {
+                this.SendDailyReport();
+            }
+        }
+
+        /// <summary>
+        /// Helper method to send daily ping to Atlas
+        /// </summary>
+        private void SendDailyReport()
+        {
+            // Only a timer tick sets doDailyPing; a report due at load sends nothing and records
+            // the last ping as unsuccessful.
+            if (this.doDailyPing)
+            {
+                string uparam = SettingsConfig.Instance.AtlasPingSettings.AtlasPingUrl;
+                Logging.Current.LogDailyAtlasPing(uparam);
+                this.lastPingSuccessful = true;
+            }
+            else
+            {
+                this.lastPingSuccessful = false;
+            }
+
+            // Start the report task
+            this.StartTimer();
+        }
+    }
+    
+}

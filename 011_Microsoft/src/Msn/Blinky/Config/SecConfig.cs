@@ -1,0 +1,19 @@
+namespace Microsoft.Msn.Blinky.Config
+{
+    /// <summary>
+    /// Settings that can be read from settings.xml
+    /// </summary>
+    public enum SecConfig
+    {
+        /// <summary>
+        /// Member names must match element names in settings.xml; the numbers are not used for the
+        /// lookup.
+        /// </summary>
+        LinkFlyoutTitle = 0,
+        LinkPhishingLearnMore = 1,
+        LinkSiteSafetyLearnMore = 2,
+        LinkUpgradeIE = 3,
+        LinkUpgradeFF = 4,
+        LinkSecCenterLearnMore = 5,
+    }
+}

@@ -1,0 +1,55 @@
+namespace Microsoft.Msn.Msntb.AutoFill
+{
+    /// <summary>
+    /// Numbering starts at 1, so 0 and default(FieldType) match no member. FieldTypeCount is 43,
+    /// one past BirthDate, so an array of that size indexes every kind with slot 0 unused.
+    /// Inserting a member renumbers all that follow.
+    /// </summary>
+    public enum FieldType
+    {
+        Other = 1,
+        Username,
+        Password,
+        FullName,
+        FirstName,
+        MiddleName,
+        LastName,
+        Company,
+        Address1,
+        Address2,
+        City,
+        StateRegion,
+        PostalCode,
+        CityAndState,
+        CountryCode,
+        EmailAddress,
+        HomePhone,
+        HomePhone1_2,
+        HomePhone2_2,
+        HomePhone1_3,
+        HomePhone2_3,
+        HomePhone3_3,
+        MobilePhone,
+        MobilePhone1_2,
+        MobilePhone2_2,
+        MobilePhone1_3,
+        MobilePhone2_3,
+        MobilePhone3_3,
+        WorkPhone,
+        WorkPhone1_2,
+        WorkPhone2_2,
+        WorkPhone1_3,
+        WorkPhone2_3,
+        WorkPhone3_3,
+        FaxNumber,
+        FaxNumber1_2,
+        FaxNumber2_2,
+        FaxNumber1_3,
+        FaxNumber2_3,
+        FaxNumber3_3,
+        Gender,
+        BirthDate,
+        FieldTypeCount,
+        Invalid,
+    }
+}
