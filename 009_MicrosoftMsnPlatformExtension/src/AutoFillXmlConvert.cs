@@ -43,13 +43,6 @@ namespace Microsoft.Msn.PlatformExtension
 
                         result.Add(sb.ToString());
                     }
-                    if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "AutoFillDictEntry")
-                    {
-                        // Parsing stops at the first closing AutoFillDictEntry tag; entries after
-                        // it are not read, while self-closing entries produce no EndElement and do
-                        // not stop the loop.
-                        break;
-                    }
                 }
 
                 reader.Close();

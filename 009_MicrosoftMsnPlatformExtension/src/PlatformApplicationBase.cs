@@ -693,8 +693,8 @@ namespace Microsoft.Msn.PlatformExtension
 
             using (PlatformStorageFile storage = PlatformApplicationBase.GetApplicationStorage(string.Empty))
             {
-                // Any IOException leads to a retry after a random 5 to 15 ms pause. There is no
-                // retry limit, so a missing manifest blocks the calling thread indefinitely.
+                // An IOException leads to a retry after a random 5 to 15 ms pause, while the file
+                // may be in use. A missing manifest ends the loop with an empty dictionary.
                 while (true)
                 {
                     try
@@ -704,6 +704,10 @@ namespace Microsoft.Msn.PlatformExtension
                             dictionary = Microsoft.Msn.PlatformExtension.ClientManifest.PopulateClientDataStructure(configStream, out settings);
                         }
 
+                        break;
+                    }
+                    catch (FileNotFoundException)
+                    {
                         break;
                     }
                     catch (IOException)
@@ -825,7 +829,7 @@ namespace Microsoft.Msn.PlatformExtension
                 state.Browser.DocumentComplete -= new WebBrowser.DocumentCompleteEventHandler(this.Browser_DocumentComplete);
                 state.Browser.BeforeNavigate -= new WebBrowser.BeforeNavigateEventHandler(this.Browser_BeforeNavigate);
             }
-            else if (hint == StateManager.SaveHint.Deactivated)
+            else if (hint == StateManager.SaveHint.SessionDeactivating)
             {
                 state.Browser.BeforeNavigate -= new WebBrowser.BeforeNavigateEventHandler(this.Browser_BeforeNavigate);
             }

@@ -164,9 +164,8 @@ namespace Microsoft.Msn.PlatformExtension
         public static List<string> AppResourceKeys(string xamlFile)
         {
             List<string> resourceKeyList = new List<string>();
-            // Only the relative path is passed to XElement.Load, so xamlFile must name something
-            // the application package can resolve.
-            XElement root = XElement.Load(new Uri(xamlFile, UriKind.Relative).ToString());
+            // xamlFile names a resource of a loaded assembly, e.g. "/BlinkyTask;component/App.xaml".
+            XElement root = XElement.Load(Application.GetResourceStream(new Uri(xamlFile, UriKind.Relative)).Stream);
             if (root != null)
             {
                 string key;

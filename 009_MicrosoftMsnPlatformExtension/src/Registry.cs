@@ -125,8 +125,7 @@ namespace Microsoft.Msn.PlatformExtension
         public Boolean AppendMultiStringValue(String keyPath, String valueName, String value, int maxEntries)
         {
             Object retVal;
-            // Only maxEntries is sent. The value parameter is never passed to the host.
-            return InvokeOnUIThread("AppendMultiStringValue", out retVal, keyPath, valueName, (UInt32)maxEntries);
+            return InvokeOnUIThread("AppendMultiStringValue", out retVal, keyPath, valueName, value, (UInt32)maxEntries);
         }
 
         /// <summary>

@@ -32,7 +32,18 @@ namespace Microsoft.Msn.PlatformExtension
             /// <summary>
             /// The session is being destroyed.
             /// </summary>
-            SessionBeingDestroyed
+            SessionBeingDestroyed,
+
+            /// <summary>
+            /// Other names callers use for a session being destroyed.
+            /// </summary>
+            SessionDestroyed = SessionBeingDestroyed,
+            NewHwnd = SessionBeingDestroyed,
+
+            /// <summary>
+            /// A component saves its state because the application is ending.
+            /// </summary>
+            SaveOnApplicationTermination = 2
         }
 
         /// <summary>
@@ -53,7 +64,20 @@ namespace Microsoft.Msn.PlatformExtension
             /// <summary>
             /// The active window being returned after being deactivated, so end-data is passed into the SessionState object.
             /// </summary>
-            Reactivated
+            Reactivated,
+
+            /// <summary>
+            /// Other names callers use for the first activation of a new browser window, a
+            /// reactivation and the data init work.
+            /// </summary>
+            NewHwnd = Activation,
+            RefreshByReload = Reactivated,
+            Initial = Prefetch,
+
+            /// <summary>
+            /// A component drops the state it holds for the session.
+            /// </summary>
+            DeleteEntry = 3
         }
 
         /// <summary>

@@ -104,7 +104,7 @@ namespace Microsoft.Toolbar.Chameleon
         {
             try
             {
-                this.customSdk.Invoke("UpdateApplications");
+                this.customSdk.Invoke("TriggerApplicationUpdate");
             }
             catch (Exception ex)
             {

@@ -1029,9 +1029,8 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
                     }
 
                     break;
-                // A failed package or extra file download does not reach DownloadResourcesComplete
-                // unless the other callbacks push the count past the extra file total, so the
-                // stored resource versions stay old and the next cycle downloads again.
+                // A failed package or extra file download does not reach DownloadResourcesComplete,
+                // so the stored resource versions stay old and the next cycle downloads again.
                 case DownloadFailure.ResourcePackage:
                     this.errorHappened = true; // fail for resources
                     break;
@@ -1591,10 +1590,10 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
                 Stream e = resourceRequest.DownloadResponse as Stream;
                 if (e != null)
                 {
-                    string cleanedUrl = GetCleanedUrl(resourceRequest.Uri);
+                    string cleanedUrl = resourceRequest.Uri.OriginalString;
 
-                    // The package URL is matched after its query string is stripped, so a download
-                    // that came back with a query still matches the configured link.
+                    // The request keeps the address exactly as the config gave it, query included,
+                    // so it matches both the package link and the extra file keys.
                     if (string.Equals(this.resourceLink, cleanedUrl, StringComparison.OrdinalIgnoreCase))
                     {
                         // This counts toward the total checked after the download callback and is
@@ -1655,7 +1654,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
             }
 
             // once done downloading all the resources post a notification
-            if (this.extraResourceFiles == null || (this.resourceDownloadsCompleted > this.extraResourceFiles.Count))
+            if (this.resourceDownloadsCompleted > (this.extraResourceFiles == null ? 0 : this.extraResourceFiles.Count))
             {
                 this.DownloadResourcesComplete();
             }

@@ -8,7 +8,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
     /// This class includes the list of supported trace types
     /// And the corresponding tracing function with all the type 
     /// </summary>
-    public class Tracing
+    public partial class Tracing
     {
         private Tracing()
         {

@@ -51,7 +51,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
         /// <param name="store">Reference to an object implementing the IIsolatedStorageFile interface</param>
         /// <exception cref="System.ArgumentNullException">Thrown when either storeFile is null.</exception>
         public Storage(PlatformStorageFile store)
-            : this(store, ((Application)PlatformApplicationBase.Current).RootVisual.Dispatcher)
+            : this(store, ((Application)PlatformApplicationBase.Current).RootVisual.Dispatcher, new AssemblyName(Assembly.GetCallingAssembly().FullName).Version)
         {
         }
 
@@ -1179,7 +1179,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
             using (EtwTrace trace = Tracing.Instance.BeginTrace("TracePerformance", "Storage.SetStringValue", keyPath + "\\" + valueName + "[" + value + "]"))
             {
                 string filePath = string.Empty;
-                filePath += "\\" + keyPath + "\\";
+                filePath += keyPath + "\\";
                 string fileName = filePath + valueName;
 
                 StorageState state = new WriteState(fileName, filePath, value);
