@@ -64,13 +64,15 @@ namespace ELMENIA
 
         /// <summary>
         /// The Page is created only after the resource package arrives, and resStream is set first
-        /// so the Page can read it. If the download failed, reading e.Result throws and no Page is
-        /// created.
+        /// so the Page can read it. If the download failed, the Page is created without the package
+        /// (no localized strings) and the failure is reported to the page.
         /// </summary>
         void wc_OpenReadCompleted(object sender, OpenReadCompletedEventArgs e)
         {
-            resStream = e.Result;
+            resStream = e.Error == null ? e.Result : null;
             this.RootVisual = new Page();
+            if (e.Error != null)
+                throw e.Error;
         }
 
         /// <summary>

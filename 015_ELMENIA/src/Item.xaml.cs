@@ -53,7 +53,7 @@ namespace ELMENIA
                 TextWrapping = TextWrapping.Wrap,
                 FontFamily = new FontFamily(App.MainFontFamily),
                 FontSize = App.ToolTipFontSize,
-                Text = App.ResourceMan.GetString("DeleteButton"),
+                Text = App.ResourceMan?.GetString("DeleteButton"),
             };
             ToolTipService.SetToolTip(this.btnRemoveItem, toolTip);
 
@@ -262,7 +262,7 @@ namespace ELMENIA
         }
 
         /// <summary>
-        /// Tracks selection from the empty Selected/Unselected states. While the pointer is over
+        /// Tracks selection from the Selected/Unselected states. While the pointer is over
         /// the item, MouseEnter already enabled the button and set highlight colors, so only a
         /// non-hovered item is updated here.
         /// </summary>
@@ -331,9 +331,9 @@ namespace ELMENIA
 
             DoubleAnimation collapseAnimationWidth = new DoubleAnimation();
             collapseAnimationWidth.From = LayoutRoot.ActualHeight;
-            // The height before collapsing is kept so the completed handler can restore it on
-            // LayoutRoot.
-            tempHeight = LayoutRoot.ActualHeight;
+            // The control's own Height before collapsing is kept so the completed handler can
+            // restore it on the element the animation changed.
+            tempHeight = this.Height;
             collapseAnimationWidth.To = 0;
             collapseAnimationWidth.Duration = duration;
 
@@ -355,10 +355,9 @@ namespace ELMENIA
 
         void storyboard_Completed(object sender, EventArgs e)
         {
-            // Collapsing before restoring LayoutRoot.Height avoids a visible jump back to full
-            // size.
+            // Collapsing before restoring Height avoids a visible jump back to full size.
             this.Visibility = Visibility.Collapsed;
-            LayoutRoot.Height = tempHeight;
+            this.Height = tempHeight;
 
             Page rootPage = (Page)App.Current.RootVisual;
             // The Page checks whether this item's section is now empty and hides it.

@@ -209,17 +209,18 @@ namespace ELMENIA
             Assembly assembly = null;
             AssemblyPart _part = new AssemblyPart();
 
-            StreamResourceInfo res = Application.GetResourceStream(new StreamResourceInfo(App.resStream, "application/binary"), new Uri("ELMENIALoc.dll", UriKind.Relative));
-            assembly = _part.Load(res.Stream);
+            // Without the package (a failed download) there are no localized strings.
+            StreamResourceInfo res = App.resStream == null ? null : Application.GetResourceStream(new StreamResourceInfo(App.resStream, "application/binary"), new Uri("ELMENIALoc.dll", UriKind.Relative));
+            assembly = res == null ? null : _part.Load(res.Stream);
 
             // The specific culture folder is tried first, then the neutral language folder; if
             // neither exists, the strings come from the main ELMENIALoc.dll.
-            StreamResourceInfo cultureResourceInfo = Application.GetResourceStream(new StreamResourceInfo(App.resStream, "application/binary"), new Uri(Thread.CurrentThread.CurrentCulture.Name + "/ELMENIALoc.resources.dll", UriKind.Relative));
+            StreamResourceInfo cultureResourceInfo = res == null ? null : Application.GetResourceStream(new StreamResourceInfo(App.resStream, "application/binary"), new Uri(Thread.CurrentThread.CurrentCulture.Name + "/ELMENIALoc.resources.dll", UriKind.Relative));
             if (cultureResourceInfo != null)
             {
                 _part.Load(cultureResourceInfo.Stream);            
             }
-            else
+            else if (res != null)
             {
                 //If cultureResourceInfo is null, we should be able to try the neutral culture now
                 StreamResourceInfo neutralCultureResourceInfo = Application.GetResourceStream(new StreamResourceInfo(App.resStream, "application/binary"), new Uri(Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName + "/ELMENIALoc.resources.dll", UriKind.Relative));
@@ -230,7 +231,7 @@ namespace ELMENIA
             }
 
             // This must run before ResetUI2, which reads the section headers through ResourceMan.
-            App.ResourceMan = new ResourceManager("ELMENIALoc.Resources.AdvancedAddressBarLocalizedStrings", assembly);
+            App.ResourceMan = assembly == null ? null : new ResourceManager("ELMENIALoc.Resources.AdvancedAddressBarLocalizedStrings", assembly);
 
             // This rebuilds every section and item control from the config, so LoadConfig has to
             // run before Load, SetWidth or any key handling.
@@ -370,7 +371,7 @@ namespace ELMENIA
                     // Section types are dictionary keys, so a duplicate type in the config makes
                     // Add throw.
                     sections.Add(sectionType, sectionControl);
-                    sectionControl.Title = App.ResourceMan.GetString("SectionHeader" + sectionType);
+                    sectionControl.Title = App.ResourceMan?.GetString("SectionHeader" + sectionType);
                     if (App.IsReverseMode)
                     {
                         sectionControl.grdHeader.VerticalAlignment = VerticalAlignment.Bottom;
@@ -541,9 +542,9 @@ namespace ELMENIA
 
                 if (sections.ContainsKey("ImageSuggestion") && sections["ImageSuggestion"] != null)
                 {
-                    // Only every second column is reset to one star, so the column count must be
-                    // at least maxItems, or the indexer throws.
-                    for (int j = 0; j < sections["ImageSuggestion"].maxItems; j += 2)
+                    // Every column is reset to one star, so the column count must be at least
+                    // maxItems, or the indexer throws.
+                    for (int j = 0; j < sections["ImageSuggestion"].maxItems; j++)
                     {
                         sections["ImageSuggestion"].spItemsImageSuggestion.ColumnDefinitions[j].Width = new GridLength(1, GridUnitType.Star);
                     }

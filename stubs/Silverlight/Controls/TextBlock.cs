@@ -70,6 +70,7 @@ namespace System.Windows.Controls
 
         private InlineCollection inlines;
         private bool syncing;
+        private double measureWidth = double.PositiveInfinity;
 
         public TextBlock()
         {
@@ -182,6 +183,12 @@ namespace System.Windows.Controls
                 this.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 this.Arrange(new Rect(0, 0, this.DesiredSize.Width, this.DesiredSize.Height));
             }
+            else if (dp == TextProperty || dp == FontSizeProperty || dp == TextWrappingProperty || dp == PaddingProperty)
+            {
+                // In a tree too: the new text is measured at once with the width the last layout offered.
+                Size size = this.MeasureOverride(new Size(this.measureWidth, double.PositiveInfinity));
+                this.SetRenderSize(new Size(double.IsNaN(this.Width) ? size.Width : this.Width, double.IsNaN(this.Height) ? size.Height : this.Height));
+            }
             if (dp != TextProperty || this.syncing || this.inlines == null)
                 return;
             this.syncing = true;
@@ -199,6 +206,7 @@ namespace System.Windows.Controls
 
         protected override Size MeasureOverride(Size availableSize)
         {
+            this.measureWidth = availableSize.Width;
             Thickness p = this.Padding;
             double pw = p.Left + p.Right, ph = p.Top + p.Bottom;
             Size text = TextMeasure.Measure(this.Text, this.FontSize, this.TextWrapping == TextWrapping.Wrap, Math.Max(0, availableSize.Width - pw));
