@@ -97,7 +97,7 @@ namespace Microsoft.Msn.Toolbar.Common.FlyoutControl
                         {
                             // The template's root Grid is the list box's only direct visual child.
                             Grid grid = System.Windows.Media.VisualTreeHelper.GetChild(this.photoItems, 0) as Grid;
-                            if (grid != null && System.Windows.Media.VisualTreeHelper.GetChildrenCount(grid) >= 5)
+                            if (grid != null && System.Windows.Media.VisualTreeHelper.GetChildrenCount(grid) > 5)
                             {
                                 this.photosScrollViewer = System.Windows.Media.VisualTreeHelper.GetChild(grid, 5) as ScrollViewer;
                             }

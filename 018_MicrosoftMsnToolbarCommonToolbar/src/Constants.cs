@@ -39,5 +39,20 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
         /// Color value for high contrast mode that means black on white.
         /// </summary>
         public const string HighContrastColorBlackWhite = "blackWhite";
+
+        /// <summary>
+        /// XML namespace of the msn elements of an RSS feed item (msn:thumb, msn:description).
+        /// </summary>
+        public const string MsnNamespace = "http://feeds.example/rss/msn";
+
+        /// <summary>
+        /// XML namespace of the msn content elements of an RSS feed item (image, with src and alternate text).
+        /// </summary>
+        public const string MsnContentNameSpace = "http://feeds.example/rss/msncontent";
+
+        /// <summary>
+        /// Element of the application manager's environment file that turns the package check off ("True").
+        /// </summary>
+        public const string DisableVerify = "DisableVerify";
     }
 }

@@ -6,6 +6,8 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls {
     using System.Windows.Media;
     using System.Windows.Threading;
     using System.Windows.Automation;
+    using System.Windows.Automation.Peers;
+    using System.Windows.Automation.Provider;
     using Microsoft.Msn.Toolbar.Common;
     using Microsoft.Msn.PlatformExtension;
     using System.Threading;
@@ -207,12 +209,17 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls {
             newFlowLink.NavigationUri = this.NavigationUri;
             newFlowLink.Styles = this.Styles;
             newFlowLink.Style = this.Style;
+            newFlowLink.DisplayLink.FontFamily = this.DisplayLink.FontFamily;
             newFlowLink.DisplayLink.FontSize = this.DisplayLink.FontSize;
             newFlowLink.DisplayLink.FontWeight = this.DisplayLink.FontWeight;
             newFlowLink.DisplayLink.FontStyle = this.DisplayLink.FontStyle;
             newFlowLink.DisplayLink.Foreground = this.DisplayLink.Foreground;
             newFlowLink.LinkBehaviour = this.LinkBehaviour;
             newFlowLink.AutomationId = this.AutomationId;
+            // A click on the continuation clicks this link, so it navigates once and runs the
+            // Click handlers callers attached to this DisplayLink.
+            newFlowLink.DisplayLink.Click -= newFlowLink.DisplayLink_Click;
+            newFlowLink.DisplayLink.Click += (sender, e) => ((IInvokeProvider)new HyperlinkButtonAutomationPeer(this.displayLink)).Invoke();
 
             return newFlowLink;
         }

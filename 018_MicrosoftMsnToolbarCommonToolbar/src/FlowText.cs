@@ -149,6 +149,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls {
                 Style = this.Style,
                 DisplayText =
                 {
+                    FontFamily = this.DisplayText.FontFamily,
                     FontSize = this.DisplayText.FontSize,
                     FontWeight = this.DisplayText.FontWeight,
                     FontStyle = this.DisplayText.FontStyle,

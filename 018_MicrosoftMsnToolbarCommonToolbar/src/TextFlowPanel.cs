@@ -328,9 +328,9 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls {
                         flowItemSize = flowItemToProcess.TextSize;                            
                     }
 
-                    // Reaching MaxLines stops the whole flow, so items after this one are not
-                    // shown.
-                    if (currentLine >= this.MaxLines)
+                    // A piece still too wide was cut with an ellipsis on the last allowed line, which
+                    // ends the flow; otherwise the rest of the item goes on the current line.
+                    if (flowItemSize.Width > this.maxLineWidth)
                     {
                         break;
                     }
