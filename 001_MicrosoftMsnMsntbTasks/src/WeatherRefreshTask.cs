@@ -8,7 +8,6 @@ namespace Microsoft.Msn.Msntb.Tasks
     using System.Threading;
     using System.Xml.Linq;
     using Microsoft.Msn.Msntb.Config;
-    using Microsoft.Msn.Msntb.DataProviders;
     using Microsoft.Msn.PlatformExtension;
     using Microsoft.Msn.Toolbar.Common.ToolbarControls;
 

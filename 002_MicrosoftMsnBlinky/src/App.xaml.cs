@@ -135,10 +135,17 @@ namespace Microsoft.Msn.Blinky
                     this.sysInfo.Distributor);
 
                 // Only the first custom module is loaded, and only when the list is non-null and
-                // non-empty. A null script object skips monitor start-up.
+                // non-empty. A module the host cannot load skips monitor start-up.
                 if (this.CustomDllList != null && this.CustomDllList.Count > 0)
                 {
-                    ScriptObject obj = this.CustomDllList[0].Load();
+                    ScriptObject obj = null;
+                    try
+                    {
+                        obj = this.CustomDllList[0].Load();
+                    }
+                    catch (System.IO.FileNotFoundException)
+                    {
+                    }
 
                     if (obj != null)
                     {
@@ -151,9 +158,11 @@ namespace Microsoft.Msn.Blinky
                 // configure, or load at runtime
                 if (this.configureCompleteCallback != null)
                 {
-                    // Runs only after the first load. The callback is not cleared here, so it
-                    // fires again on every later CreateTask until TaskResourcesLoaded consumes it.
-                    this.configureCompleteCallback(componentId);
+                    // Runs only after the first load. The callback is cleared before it runs, so
+                    // each Configure completes once.
+                    ConfigureCompleteDelegate tcallback = this.configureCompleteCallback;
+                    this.configureCompleteCallback = null;
+                    tcallback(componentId);
                 }
             }
 		}

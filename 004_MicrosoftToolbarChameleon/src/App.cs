@@ -534,7 +534,7 @@ namespace Microsoft.Toolbar.Chameleon
         /// <summary>
         /// Display updates for Platform
         /// </summary>
-        /// <param name="binaryUpdateType">1 for required and 2 for recommended</param>
+        /// <param name="binaryUpdateType">2 for required and 1 for recommended</param>
         /// <param name="downloadLink">the link to update</param>
         [ScriptableMember]
         public void BinaryUpdateHandler(int binaryUpdateType, string downloadLink)
@@ -1832,7 +1832,7 @@ namespace Microsoft.Toolbar.Chameleon
             Broadcaster b = PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Broadcaster("ChameleonEventNode", "ChameleonEventNameSpace" + PlatformApplicationBase.GlobalId.ToString(CultureInfo.InvariantCulture), (int)ChameleonConstants.ChameleonEvents.CHAMELEON_CLOSE_ALL_FLYOUTS);
             using (b)
             {
-                b.RaiseEvent((int)ChameleonConstants.ChameleonEvents.CHAMELEON_CLOSE_ALL_FLYOUTS, true);
+                b.RaiseEvent((int)ChameleonConstants.ChameleonEvents.CHAMELEON_CLOSE_ALL_FLYOUTS, new object[] { true });
             }
         }
 
@@ -1944,9 +1944,11 @@ namespace Microsoft.Toolbar.Chameleon
                     return;
                 }
 
-                int componentFlipCount = 0;
+                // Panels of an earlier call stay in place, so new ones are counted after them, and
+                // only the first call picks the stored panel; later calls keep the one shown.
+                int componentFlipCount = this.frameControl.drawRegionApplication.Children.Count;
                 // A missing stored index means panel 0.
-                int panelToShow = storage.GetIntValue(FlippyPath, CurrentPanelIndex, true) ?? 0;
+                int panelToShow = componentFlipCount == 0 ? storage.GetIntValue(FlippyPath, CurrentPanelIndex, true) ?? 0 : this.frameControl.CurrentPanelControlIndex;
                 Dictionary<string, string> appData = new Dictionary<string, string>();
                 bool hasUi;
                 List<ControlType> supportedTypes;
@@ -2377,9 +2379,8 @@ namespace Microsoft.Toolbar.Chameleon
 
             AppStrings.Initialize();
 
-            this.resourcesLoaded = true;
-
             // This performs the creation CreateInstance deferred while resources were missing.
+            // The settings flyout made here starts empty and is filled once, below.
             if (this.createInstanceCalled)
             {
                 switch (this.Type)
@@ -2392,6 +2393,8 @@ namespace Microsoft.Toolbar.Chameleon
                         break;
                 }
             }
+
+            this.resourcesLoaded = true;
 
             // Patch issue with mswinext
             SetMswinextRestartFlag();
@@ -2493,8 +2496,8 @@ namespace Microsoft.Toolbar.Chameleon
                     this.settingsFlyout.Create(
                         centeredXPos,
                         yPos,
-                        SettingsFlyoutWindowHeight,
                         SettingsFlyoutWindowWidth,
+                        SettingsFlyoutWindowHeight,
                         SettingsFlyoutStyle,
                         SettingsFlyoutExtStyle);
                 }

@@ -126,7 +126,7 @@ namespace Microsoft.Toolbar.Chameleon
             }
 
             // Only add the search control if the current app supports the search control.
-            if (currentApp.IsControlSupported(SearchAppName, ControlType.Search))
+            if (currentApp.IsControlSupported(SearchAppName, ControlType.SearchOptions))
             {
                 VerticalTabsItem searchTabsItem = new VerticalTabsItem()
                 {
@@ -510,7 +510,7 @@ namespace Microsoft.Toolbar.Chameleon
                         case SearchType:
                             {
                                 Dictionary<string, string> parameters = new Dictionary<string, string>();
-                                contentControl = currentApp.CreateControl(SearchAppName, ControlType.Search, parameters);
+                                contentControl = currentApp.CreateControl(SearchAppName, ControlType.SearchOptions, parameters);
                                 ICommitableControl commitableSearchControl = contentControl as ICommitableControl;
 
                                 string searchAutomationAddition = string.Empty;

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Windows.Automation;
 using System.Windows.Controls.Primitives;
 using Microsoft.Msn.PlatformExtension;
-using Microsoft.Toolbar.Chameleon.Utilities;
 using Microsoft.Toolbar.Chameleon.Config;
 using Microsoft.Msn.Toolbar.Common.ToolbarControls;  
 
@@ -94,7 +93,7 @@ namespace Microsoft.Toolbar.Chameleon
             EtwTrace trace = Tracing.Instance.BeginTrace("TracePerformance", "SettingsFlyoutColorContent.xaml.cs", "Download Update");
             // The browser navigates to the download page first, and only then does the flyout
             // close.
-            App.Navigate(App.UpdateDownloadLink);
+            App.Navigate(App.UpdateDownloadLink, BrowserNavConstants.Default);
             this.CallCloseFlyoutCallback();
             Tracing.EndTrace(trace);
         }

@@ -1,5 +1,4 @@
 using System.Windows;
-using Microsoft.Toolbar.Chameleon.Utilities;
 using Microsoft.Toolbar.Chameleon.Config;
 using Microsoft.Msn.Toolbar.Common.ToolbarControls;
 
@@ -8,7 +7,7 @@ namespace Microsoft.Toolbar.Chameleon
     /// <summary>
     /// Constants shared across the application
     /// </summary>
-    internal static class ChameleonConstants
+    internal static partial class ChameleonConstants
     {
         /// <summary>
         /// Const for the Chamelem app name

@@ -210,6 +210,10 @@ namespace Microsoft.Msn.Toolbar.Search
             this.storage = new Storage(psf);
             this.systemInfo = new SystemInformation(componentId);
             Logging.Current.Initialize(this.systemInfo, appVersion);
+
+            // Published for scripting, so the search app can relay its first-contact state through
+            // SetFirstContactInProgress.
+            HtmlPage.RegisterScriptableObject(LocalAssemblyName, this);
         }
 
         /// <summary>

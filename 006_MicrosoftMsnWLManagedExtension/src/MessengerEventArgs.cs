@@ -10,7 +10,7 @@ using System;
         long id;
         /// <summary>
         /// -1 marks a field that the raising event does not supply; for example UnreadMailChanged
-        /// carries only Status, the rest stay -1 or empty.
+        /// carries only UnreadMailCount, the rest stay -1 or empty.
         /// </summary>
         long status = -1;
         long index = -1;

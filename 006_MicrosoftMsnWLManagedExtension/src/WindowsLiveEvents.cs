@@ -178,7 +178,7 @@ using Microsoft.Msn.PlatformExtension;
 
         /// <summary>
         /// data1 fills Status, data2 Index, data3 SigninName and data4 FriendlyName; unread-mail
-        /// events keep only data1. UnreadMailCount is always -1 here.
+        /// events carry only data1, as UnreadMailCount.
         /// </summary>
         [ScriptableMemberAttribute]
         public void OnMessengerEventRecieved(long eventId, long data1, long data2, string data3, string data4)
@@ -195,7 +195,7 @@ using Microsoft.Msn.PlatformExtension;
                     break;
                 case Native.EventConstants.EVENT_TYPE.EVENT_UNREADEMAIL_CHANGED:
                     if (UnreadMailChanged != null)
-                        UnreadMailChanged(this, new MessengerEventArgs(eventId, data1, -1, -1, string.Empty, string.Empty));
+                        UnreadMailChanged(this, new MessengerEventArgs(eventId, -1, -1, data1, string.Empty, string.Empty));
                     break;
                 case Native.EventConstants.EVENT_TYPE.EVENT_MSGRUSER_ONLINE:
                     if (MessengerClientUserOnline != null)

@@ -127,7 +127,7 @@ namespace Microsoft.Msn.AppManager
                 {
                     using (PlatformStorageFileStream outFile = App.PlatformStorage.OpenFile(this.downloadLocation, FileMode.CreateNew, FileAccess.ReadWrite, FileShare.None))
                     {
-                        CopyStream(request.DownloadResponse, outFile);
+                        CopyStream((Stream)request.DownloadResponse, outFile);
                     }
                     if (App.TestHelper.DisableVerify == false)
                     {
@@ -151,6 +151,7 @@ namespace Microsoft.Msn.AppManager
                 if (request != null)
                 {
                     request.Dispose();
+                    this.request = null;
                 }
                 // DownloadComplete always fires, with the error flag first; this event must have a
                 // subscriber, since it is not null-checked.

@@ -39,9 +39,11 @@ namespace Microsoft.Msn.AppManager
             if (!String.IsNullOrEmpty(clientXMLRequest))
             {
                 Uri uri = new Uri(mgmtServiceURL);
-                HttpWebRequest httpWRequest = (HttpWebRequest)WebRequest.Create(uri);
+                WebRequest httpWRequest = WebRequest.Create(uri);
 
                 httpWRequest.Method = postType;
+                httpWRequest.ContentType = contentType;
+                httpWRequest.Headers["SOAPAction"] = soapAction;
                 httpWRequest.BeginGetRequestStream(new AsyncCallback(RequestProceed), httpWRequest);
             }
         }
@@ -51,12 +53,10 @@ namespace Microsoft.Msn.AppManager
         {
             if (asynchronousResult != null && asynchronousResult.AsyncState != null)
             {
-                HttpWebRequest httpWRequest = (HttpWebRequest)asynchronousResult.AsyncState;
+                WebRequest httpWRequest = (WebRequest)asynchronousResult.AsyncState;
 
                 //doing http post
                 StreamWriter postWriter = new StreamWriter(httpWRequest.EndGetRequestStream(asynchronousResult));
-                httpWRequest.ContentType = contentType;
-                httpWRequest.Headers["SOAPAction"] = soapAction;
                 postWriter.Write(clientXMLRequest);
                 postWriter.Close();
 
@@ -114,7 +114,7 @@ namespace Microsoft.Msn.AppManager
                 comparisonBuilder.Append("&lt;ClientProfile"
                     + " osversion='" + osVersion.Replace("(", String.Empty).Replace(")", String.Empty) + "'"
                     + " slversion='" + silverlightVersion + "'"
-                    + " locale='" + locale.Substring(0, 3).ToLower(CultureInfo.InvariantCulture) + locale.Substring(3).ToUpper(CultureInfo.InvariantCulture) + "'"
+                    + " locale='" + locale.Substring(0, Math.Min(3, locale.Length)).ToLower(CultureInfo.InvariantCulture) + locale.Substring(Math.Min(3, locale.Length)).ToUpper(CultureInfo.InvariantCulture) + "'"
                     + " brand='" + brand + "'"
                     + " distributor='" + distributor + "'"
                     + "&gt;");

@@ -174,6 +174,10 @@ namespace Microsoft.Msn.AppManager
             {
                 throw new FormatException("Arguements aren't formatted correctly");
             }
+            if (downloadManager != null)
+            {
+                downloadManager.Dispose();
+            }
             downloadManager = new DownloadAppManager(url, downloadPath);
             downloadManager.DownloadComplete += new DownloadAppManager.DownloadAppManagerEventHandler(DownloadPackageComplete);
             Tracing.Instance.LogTrace("TraceInfo", "Started Downloading Application "

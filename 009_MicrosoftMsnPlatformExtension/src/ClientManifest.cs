@@ -121,8 +121,8 @@ namespace Microsoft.Msn.PlatformExtension
                 {
                     throw new XmlException(ErrorSameApp);
                 }
-                // DistribXml and InstanceXml are not read from the manifest and start as null.
-                ClientData temp = new ClientData(name, version, path, enabled, customDll, platformLow, platformHigh, assembly, null, null);
+                // DistribXml and InstanceXml are optional; without them they are null.
+                ClientData temp = new ClientData(name, version, path, enabled, customDll, platformLow, platformHigh, assembly, (string)app.Attribute(DistribXmlElement), (string)app.Attribute(InstanceXmlElement));
                 clientAppDict.Add(name, temp);
                 return temp;
             }
@@ -147,8 +147,8 @@ namespace Microsoft.Msn.PlatformExtension
                                  ));
             }
 
-            // DistribXml and InstanceXml are not written, matching ParseClientApp, which does not
-            // read them; a null Path or Assembly throws when building the attribute.
+            // DistribXml and InstanceXml are written only when set, matching ParseClientApp; a null
+            // Path or Assembly throws when building the attribute.
             xmlNode.Add(new XElement(
                              AppElementName,
                              new XAttribute(EnabledElement, clientData.Enabled ? "1" : "0"),
@@ -158,6 +158,8 @@ namespace Microsoft.Msn.PlatformExtension
                              new XAttribute(LowPlatformVersion, clientData.PlatformLowVersion.ToString()),
                              new XAttribute(HighPlatformVersion, clientData.PlatformHighVersion.ToString()),
                              new XAttribute(AssemblyElement, clientData.Assembly),
+                             clientData.DistribXml == null ? null : new XAttribute(DistribXmlElement, clientData.DistribXml),
+                             clientData.InstanceXml == null ? null : new XAttribute(InstanceXmlElement, clientData.InstanceXml),
                              xmlCustomDll
                         ));
         }

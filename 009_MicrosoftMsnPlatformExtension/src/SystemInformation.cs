@@ -149,7 +149,7 @@ namespace Microsoft.Msn.PlatformExtension
                 //If we get FormCodeBase and its value is null, it indicates that SearchBoxFormCode has not been changed anywhere so far.
                 //Hence we use SearchBoxFormCode having OIT formcode and send first 4 chars as FROMCODE
                 //This is to avoid any code change for other Form code properties anywhere across toolbar
-                if (string.IsNullOrEmpty(formCodeBase) && SearchBoxFormCode.Length >= 4)
+                if (string.IsNullOrEmpty(formCodeBase) && SearchBoxFormCode != null && SearchBoxFormCode.Length >= 4)
                 {
                     return SearchBoxFormCode.Substring(0,4);
                 }

@@ -1019,13 +1019,18 @@ namespace Microsoft.Msn.PlatformExtension
             switch (GetBrowserType())
             {
                 case WebBrowserType.InternetExplorer:
-                    secCenterRemoteObj = new ManagedRemoteObject();
                     // IE delivers popup and phishing changes through a separate security-center
                     // node. They therefore go through their own remote object, which Dispose
-                    // unregisters separately.
-                    secCenterRemoteObj.Register<WebBrowser>(this, "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS");
-                    PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPopupChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", 9003);
-                    PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPhishingChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", 9004);                    
+                    // unregisters separately. It is registered once per browser, however often
+                    // this is called.
+                    if (secCenterRemoteObj == null)
+                    {
+                        secCenterRemoteObj = new ManagedRemoteObject();
+                        secCenterRemoteObj.Register<WebBrowser>(this, "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS");
+                        PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPopupChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", 9003);
+                        PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Subscribe(secCenterRemoteObj, "OnPhishingChange", "SECURITYCENTER_EVENTS_NODE", "SECURITYCENTER_EVENTS", 9004);
+                    }
+
                     // Calling this right after subscribing makes an IE6 host report DoesNotExist
                     // at once, while other IE versions ask the native side for the current site's
                     // phishing status.

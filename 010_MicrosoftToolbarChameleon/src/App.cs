@@ -287,15 +287,18 @@ namespace Microsoft.Toolbar.Chameleon
             // toward the new percentage.
             this.configuredComponents.Clear();
 
+            // The broadcaster, the first-run subscription and the watchdog timer are made once;
+            // each round restarts the one timer.
             if (this.configurationStatus == null)
             {
                 this.configurationStatus = NativeHost.EventRegistrar.Notify_Broadcaster("HighlanderEventNode", "HighlanderEventNamespace", 1);
+                NativeHost.EventRegistrar.Notify_Subscribe(this.managedRemoteOb, "FirstRunLoaded", "FirstRunEventNode", "FirstRunEventNameSpace", 1);
+                this.configurePhaseMonitorTimer = new DispatcherTimer();
+                this.configurePhaseMonitorTimer.Interval = new TimeSpan(0, 1, 0);
+                this.configurePhaseMonitorTimer.Tick += this.ConfigurePhaseMonitorTimer_Tick;
             }
 
-            NativeHost.EventRegistrar.Notify_Subscribe(this.managedRemoteOb, "FirstRunLoaded", "FirstRunEventNode", "FirstRunEventNameSpace", 1);
-            this.configurePhaseMonitorTimer = new DispatcherTimer();
-            this.configurePhaseMonitorTimer.Interval = new TimeSpan(0, 1, 0);
-            this.configurePhaseMonitorTimer.Tick += this.ConfigurePhaseMonitorTimer_Tick;
+            this.configurePhaseMonitorTimer.Stop();
             this.configurePhaseMonitorTimer.Start();
 
             // Installation of Task components. 

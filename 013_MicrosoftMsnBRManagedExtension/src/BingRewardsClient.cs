@@ -25,7 +25,9 @@
 
         /// <summary>
         /// Mirrors the integer state the native component returns. GetBingRewardsClientState casts
-        /// that integer straight to this enum, so these values must match it exactly.
+        /// that integer straight to this enum, so these values must match it exactly. The state
+        /// events send the name instead, under the names the toolbar's rewards button uses: those
+        /// are aliases of the same states, or states of their own after Error.
         /// </summary>
         public enum ClientState
         {
@@ -37,7 +39,14 @@
             Active          = 4,
             RODElapsed      = 5,
             Killed          = 6,
-            Error           = 7
+            Error           = 7,
+            SoftRebootRequired   = 8,
+            SuspendedOutOfMarket = 9,
+            SuspendedAfterFTUI   = 10,
+            NotEnabled      = Inactive,
+            NotSignedUp     = Inactive,
+            TOURequired     = TOUChanged,
+            Normal          = Active
         }
 
         #endregion
@@ -238,7 +247,7 @@
                         object result = this.client.Invoke("ProcessBrowserEvent", parameters);
                         if (result != null)
                         {
-                            ulong resultVal = (ulong)result;          
+                            ulong resultVal = Convert.ToUInt64(result, System.Globalization.CultureInfo.InvariantCulture);          
                         }
                     }
                 }
@@ -271,7 +280,7 @@
                         object result = this.client.Invoke("ProcessBrowserEvent", parameters);
                         if (result != null)
                         {
-                            ulong resultVal = (ulong)result;          
+                            ulong resultVal = Convert.ToUInt64(result, System.Globalization.CultureInfo.InvariantCulture);          
                         }
                     }
                 }
@@ -586,7 +595,7 @@
                         // skipped as unchanged next time.
                         this.stateDictionary[session.SessionId] = brHeader;
                         this.EnableHeaders(session.Browser, true);
-                        session.Browser.AddCustomHeaders("X-SearchRewards", brHeader);
+                        session.Browser.AddCustomHeaders(new object[] { "X-SearchRewards", brHeader });
                     }
                     else
                     {
@@ -611,7 +620,7 @@
                 this.client.Invoke("GetDomains", parameters);
                 if (domains.Count == 1)
                 {
-                    browser.AddDomains(state, domains[0]);
+                    browser.AddDomains(new object[] { state, domains[0] });
                 }
             }
 

@@ -192,6 +192,7 @@ namespace Microsoft.Msn.Blinky
 
             if (secEvents != null)
             {
+                secEvents.CleanUp();
                 secEvents = null;
             }
 
@@ -241,7 +242,7 @@ namespace Microsoft.Msn.Blinky
 
         internal static void Navigate(string url, long flags)
         {
-            BrowserSession activeSession = PlatformApplicationBase.StateManager.ActiveSession;
+            SessionState activeSession = PlatformApplicationBase.StateManager.ActiveSession;
             activeSession.Browser.Navigate(url, flags);
             // Every navigation raises DestroyingControl, so its subscribers can react to the page
             // moving away.
@@ -250,7 +251,7 @@ namespace Microsoft.Msn.Blinky
 
         internal static void NavigateHomePage(long flags)
         {
-            BrowserSession activeSession = PlatformApplicationBase.StateManager.ActiveSession;
+            SessionState activeSession = PlatformApplicationBase.StateManager.ActiveSession;
             activeSession.Browser.NavigateHomePage(flags);
             App.CurrentInstance.DestroyingControl.Invoke();
         }

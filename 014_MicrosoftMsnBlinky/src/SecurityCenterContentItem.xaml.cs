@@ -160,8 +160,8 @@ namespace Microsoft.Msn.Blinky
 
 
         /// <summary>
-        /// Only the four settled states have a visual state here; any other value, such as a
-        /// Processing status, throws.
+        /// Only the four settled states have a visual state here; a Processing status shows as
+        /// Unknown until it settles, and any other value throws.
         /// </summary>
         private VisualState StatusToState(SecurityStatus status)
         {
@@ -170,7 +170,10 @@ namespace Microsoft.Msn.Blinky
                 case SecurityStatus.Warning: return this.AtRisk;
                 case SecurityStatus.Unsafe: return this.Phishing;
                 case SecurityStatus.Safe: return this.Safe;
-                case SecurityStatus.Unknown: return this.Unknown;
+                case SecurityStatus.Unknown:
+                case SecurityStatus.Processing:
+                case SecurityStatus.ProcessingPopupBlocker:
+                case SecurityStatus.ProcessingPhishFilter: return this.Unknown;
             }
 
             throw new MissingMemberException("Visual state not found for " + status.ToString());

@@ -54,8 +54,6 @@ namespace Microsoft.Msn.Blinky
 
             PlatformApplicationBase.StateManager.SaveState += this.StateManager_SaveState;
             PlatformApplicationBase.StateManager.LoadState += this.StateManager_LoadState;
-
-            App.CurrentInstance.DestroyingControl += this.CleanUp;
         }
 
         public IEnumerable<SecurityFeature> Features { get { return features.Values; } }
@@ -87,11 +85,11 @@ namespace Microsoft.Msn.Blinky
         }
 
         /// <summary>
-        /// Removes objects in this class to avoid referencing issues
+        /// Removes objects in this class to avoid referencing issues; called when the controls are
+        /// destroyed (not on every navigation, which also raises DestroyingControl).
         /// </summary>
         internal void CleanUp() 
         {
-            App.CurrentInstance.DestroyingControl -= this.CleanUp;
             PlatformApplicationBase.StateManager.SaveState -= this.StateManager_SaveState;
             PlatformApplicationBase.StateManager.LoadState -= this.StateManager_LoadState;
 
@@ -106,6 +104,13 @@ namespace Microsoft.Msn.Blinky
         /// </summary>
         internal void RegisterForEvents()
         {
+            // Before any session is active there is no browser to register with; the first
+            // LoadState registers then.
+            if (PlatformApplicationBase.StateManager.ActiveSession == null)
+            {
+                return;
+            }
+
             // Browser refers to the active session's browser at the time of the call, not a
             // browser captured earlier.
             Browser.InitializeSecurityCenter();
@@ -135,11 +140,6 @@ namespace Microsoft.Msn.Blinky
                 if (editionType == WebBrowserType.IE)
                 {    
                     this.AddIEFeatures();
-
-                    // These handlers are attached only on the first load, to the browser of that
-                    // session, and are never detached here.
-                    state.Browser.PopupBlockerChanged += this.features[Sec.PopupBlocker_IE].OnStatusChange;
-                    state.Browser.PhishingFilterChanged += this.features[Sec.PhishingFilter_IE].OnStatusChange;
                 }
                 else if (editionType == WebBrowserType.FF)
                 {
@@ -160,10 +160,15 @@ namespace Microsoft.Msn.Blinky
 
             if (editionType == WebBrowserType.IE)
             {
+                // The IE handlers follow the loaded session's browser, like the FF ones below, so
+                // they keep working after the first tab closes.
+                browser.PopupBlockerChanged += this.features[Sec.PopupBlocker_IE].OnStatusChange;
+                browser.PhishingFilterChanged += this.features[Sec.PhishingFilter_IE].OnStatusChange;
                 browser.PhishingSite += this.features[Sec.PhishingSite_IE].OnStatusChange;
-                // Asks the browser to raise the current phishing-site status again so the restored
-                // value is brought up to date.
-                browser.RaisePhishSiteStatus();
+                // Subscribes this browser to the security-center events (once per browser) and asks
+                // the extension and the browser to raise the current states again, so the restored
+                // phishing-site value is brought up to date.
+                this.RegisterForEvents();
             }
             else if (editionType == WebBrowserType.FF)
             {
@@ -199,6 +204,16 @@ namespace Microsoft.Msn.Blinky
             }
             else if (editionType == WebBrowserType.IE)
             {
+                if (this.features.ContainsKey(Sec.PopupBlocker_IE))
+                {
+                    browser.PopupBlockerChanged -= this.features[Sec.PopupBlocker_IE].OnStatusChange;
+                }
+
+                if (this.features.ContainsKey(Sec.PhishingFilter_IE))
+                {
+                    browser.PhishingFilterChanged -= this.features[Sec.PhishingFilter_IE].OnStatusChange;
+                }
+
                 if (this.features.ContainsKey(Sec.PhishingSite_IE))
                 {
                     // Stored only when the feature meets its dependencies, so a session without

@@ -22,6 +22,7 @@ namespace Microsoft.Msn.Blinky
         IconSecurityCenter icon;
         StandardFlyout flyoutContent = new StandardFlyout();
         WindowEvents.WindowDeactivatedHandler deactivatedHandler;
+        Action unsubscribeFeatures = delegate { };
 
         public SecurityCenterFlyout(string buttonState)
         {
@@ -108,6 +109,14 @@ namespace Microsoft.Msn.Blinky
 
             if (App.SecEvents != null)
             {
+                // The features are made by the first session's LoadState; a flyout built before
+                // any session is active registers once that has happened.
+                if (PlatformApplicationBase.StateManager.ActiveSession == null)
+                {
+                    App.SecEvents.Initialize += this.RegisterWhenInitialized;
+                    return;
+                }
+
                 if (PlatformApplicationBase.StateManager.ActiveSession != null)
                 {
                     // Saving and then reloading with DeleteEntry replays the session's saved state
@@ -129,10 +138,21 @@ namespace Microsoft.Msn.Blinky
                     // header.
                     feature.StatusChange += new Action<SecurityFeature, SecurityStatus>(content.SetState);
                     feature.StatusChange += del;
+                    this.unsubscribeFeatures += delegate
+                    {
+                        feature.StatusChange -= new Action<SecurityFeature, SecurityStatus>(content.SetState);
+                        feature.StatusChange -= del;
+                    };
                 }
                 App.SecEvents.RegisterForEvents();
             }
 
+        }
+
+        private void RegisterWhenInitialized()
+        {
+            App.SecEvents.Initialize -= this.RegisterWhenInitialized;
+            this.Dispatcher.BeginInvoke(new Action(this.Register));
         }
 
         private void BtnLearnMore_Click(object sender, RoutedEventArgs e)
@@ -145,9 +165,15 @@ namespace Microsoft.Msn.Blinky
         private void ClosePopUp()
         {
             // Unsubscribing with a new delegate works because delegates compare equal by target
-            // and method. ClosePopUp detaches its own subscriptions and flushes logging before the
-            // flyout is closed.
+            // and method. ClosePopUp detaches its own subscriptions, including those on the
+            // features, and flushes logging before the flyout is closed.
             App.CurrentInstance.DestroyingControl -= new Action(this.ClosePopUp);
+            this.unsubscribeFeatures();
+            this.unsubscribeFeatures = delegate { };
+            if (App.SecEvents != null)
+            {
+                App.SecEvents.Initialize -= this.RegisterWhenInitialized;
+            }
             Logging.Instance.FlushClickStream();
             this.flyoutWindow.Close -= new WindowObject.CloseWindow(ClosePopUp);
             WindowEvents.Instance.MouseWheel -= new WindowEvents.MouseWheelHandler(this.secContent.MouseWheelEventHandler);
@@ -188,9 +214,9 @@ namespace Microsoft.Msn.Blinky
             this.icon.ChangeVisualState(maxStatus);
             this.footer.txtProgressLabel.Text = AppStrings.Instance["ProgressLabel" + maxStatus.ToString()];
             // Only satisfied features count toward the bar, and only Safe ones fill it. For
-            // example, 4 satisfied features with 3 Safe give 3 / 4 = 0.75. If no feature is
-            // satisfied, both values are 0, and double division 0 / 0 yields NaN.
-            this.footer.progresBar.progressBar.Value = curStatus / TotalNumSatisfiedFeatures;
+            // example, 4 satisfied features with 3 Safe give 3 / 4 = 0.75. With no satisfied
+            // feature the bar is empty.
+            this.footer.progresBar.progressBar.Value = (TotalNumSatisfiedFeatures > 0) ? curStatus / TotalNumSatisfiedFeatures : 0;
             // Screen readers get the title and the current progress label as one name.
             AutomationProperties.SetName(this.flyoutContent.TitleContainerControl.TitleButton, this.flyoutContent.TitleContainerControl.Title.Text + this.footer.txtProgressLabel.Text);
 

@@ -18,6 +18,7 @@ namespace Microsoft.Msn.Msntb
     using Microsoft.Msn.BRManagedExtension;
     using Microsoft.Msn.Msntb.Config;
     using Microsoft.Msn.Msntb.ObsidianCommon;
+    using Microsoft.Msn.Msntb.Tasks;
     using Microsoft.Msn.PlatformExtension;
     using Microsoft.Msn.Toolbar.Common.ToolbarControls;
     using Microsoft.Msn.WLManagedExtension;
@@ -456,7 +457,7 @@ namespace Microsoft.Msn.Msntb
                 this.initialLoad = false;
 
                 ToolbarEvents.Initialize(data, dispatcher);
-                PlatformStateManager stateManager = PlatformApplicationBase.StateManager;
+                StateManager stateManager = PlatformApplicationBase.StateManager;
                 stateManager.ToolbarHidden += this.OnToolbarHidden;
                 stateManager.ToolbarVisible += this.OnToolbarVisible;
             }
@@ -478,6 +479,7 @@ namespace Microsoft.Msn.Msntb
                             Page panel = new Page();
                             wrapper.ControlRootVisual = panel;
                             DragDrop.SetDragDropBridge(panel.DragDropBridge);
+                            TaskController.Start(this.storage);
                         }
                     }
 
@@ -574,6 +576,7 @@ namespace Microsoft.Msn.Msntb
 
             // The flyout manager is disposed before the root visuals of the tracked controls.
             FlyoutMgr.Dispose();
+            TaskController.Stop();
 
             foreach (var wrapper in this.controls)
             {
@@ -1008,6 +1011,7 @@ namespace Microsoft.Msn.Msntb
                             Page panel = new Page();
                             control.ControlRootVisual = panel;
                             DragDrop.SetDragDropBridge(panel.DragDropBridge);
+                            TaskController.Start(this.storage);
                         }
 
                         break;

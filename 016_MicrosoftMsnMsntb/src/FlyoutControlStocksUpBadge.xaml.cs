@@ -5,7 +5,6 @@ using System.Windows.Media;
 using Microsoft.Msn.Msntb;
 
 using Microsoft.Msn.Toolbar.Common.FlyoutControl;
-using Microsoft.Msn.Toolbar.Common.FlyoutModel;
 using System.Windows.Automation.Peers;
 using Microsoft.Msn.PlatformExtension;
 

@@ -8,7 +8,6 @@ using System.Resources;
 using Microsoft.Msn.Msntb;
 
 using Microsoft.Msn.Toolbar.Common.FlyoutControl;
-using Microsoft.Msn.Toolbar.Common.FlyoutModel;
 using System.Windows.Automation.Peers;
 using Microsoft.Msn.PlatformExtension;
 

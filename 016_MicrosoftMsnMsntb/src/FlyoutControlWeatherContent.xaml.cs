@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Microsoft.Msn.Toolbar.Common.FlyoutControl;
-using Microsoft.Msn.Toolbar.Common.FlyoutModel;
 using Microsoft.Msn.PlatformExtension;
 using Microsoft.Msn.Msntb.ObsidianCommon;
 using System.Windows.Automation.Peers;

@@ -6,7 +6,6 @@ using Microsoft.Msn.PlatformExtension;
 using Microsoft.Msn.Toolbar.Common.FlyoutControl;
 using Microsoft.Msn.Msntb.ObsidianCommon;
 using System.Windows.Automation.Peers;
-using Microsoft.Msn.Toolbar.Common.Analytics;
 
 namespace Microsoft.Msn.Msntb
 {

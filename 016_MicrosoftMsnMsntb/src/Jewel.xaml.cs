@@ -105,12 +105,12 @@ namespace Microsoft.Msn.Msntb
                     Dictionary<string, string> data = new Dictionary<string, string>();
 
                     // Location of the parent pane
-                    var parentLocation = this.button.TransformToVisual(App.Current.RootVisual);
+                    var parentLocation = this.button.TransformToVisual(PlatformApplicationBase.Current.RootVisual);
                     // p is the button's top-left corner in root-visual pixels.
                     Point p = parentLocation.Transform(new Point(0, 0));
 
                     // Transform pixels to dips
-                    p.X = p.X / App.Current.DpiXscale;
+                    p.X = p.X / PlatformApplicationBase.Current.DpiXscale;
 
                     // Only X is divided by DpiXscale: 150 pixels at scale 1.5 gives 100 dips, and
                     // the int cast then drops any fraction. The flyout opens at a fixed y of 36

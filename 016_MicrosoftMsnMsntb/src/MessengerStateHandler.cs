@@ -66,9 +66,8 @@ namespace Microsoft.Msn.Msntb
         /// </summary>
         internal static MessengerStateHandler Instance
         {
-            // One shared handler. MessengerButton must be set before Initialize and before any
-            // messenger event arrives, because the reset and update paths call into
-            // messengerButton whenever the OS is not XP.
+            // One shared handler. MessengerButton is set when a Messenger button is built; without
+            // one (not configured or hidden) the contacts are still tracked, with no count shown.
             get { return instance; }
         }
 
@@ -202,7 +201,10 @@ namespace Microsoft.Msn.Msntb
             }
 
             // Reset all the state in messenger button and handler
-            this.messengerButton.ResetMessengerButtonCount();
+            if (this.messengerButton != null)
+            {
+                this.messengerButton.ResetMessengerButtonCount();
+            }
             // Clearing both dictionaries lets the next UpdateAvailableContacts reload the full
             // contact list, because it loads only when both are empty.
             this.selfAdded = false;
@@ -264,7 +266,10 @@ namespace Microsoft.Msn.Msntb
                 onlineContactsCount += 1;
             }
 
-            this.messengerButton.UpdateMessengerButtonCount(onlineContactsCount);
+            if (this.messengerButton != null)
+            {
+                this.messengerButton.UpdateMessengerButtonCount(onlineContactsCount);
+            }
         }
 
         /// <summary>
@@ -410,7 +415,10 @@ namespace Microsoft.Msn.Msntb
                         }
                     }
 
-                    this.messengerButton.UpdateMessengerButtonCount(this.onlineUsers.Count);
+                    if (this.messengerButton != null)
+                    {
+                        this.messengerButton.UpdateMessengerButtonCount(this.onlineUsers.Count);
+                    }
                 }
             }
             catch (ObjectDisposedException)

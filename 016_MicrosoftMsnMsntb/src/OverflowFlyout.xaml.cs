@@ -77,10 +77,10 @@ namespace Microsoft.Msn.Msntb
             this.Loaded -= this.FlyoutLoaded;
 
             Size maxSize = new Size(105, 290);   //105px x 290px max size
-            ((UserControl)this.flyoutWindow.WindowContent).Measure(maxSize);
+            ((UserControl)this.flyoutWindow.WindowContent.Content).Measure(maxSize);
             // Adds 6 px to the measured height and caps it at 290. Example: desired 300 gives 290,
             // and desired 100 gives 106.
-            int height = (int)Math.Min(((UserControl)this.flyoutWindow.WindowContent).DesiredSize.Height + 6, maxSize.Height);
+            int height = (int)Math.Min(((UserControl)this.flyoutWindow.WindowContent.Content).DesiredSize.Height + 6, maxSize.Height);
             this.flyoutWindow.Height = height;
             Flyout.Resize(105, height);
 

@@ -627,7 +627,7 @@ namespace Microsoft.Msn.Msntb
 
             if (App.CreateBingRewardsClientWrapper(position))
             {
-                ((UserControl)App.Current.RootVisual).Loaded += RootVisual_Loaded;
+                ((UserControl)PlatformApplicationBase.Current.RootVisual).Loaded += RootVisual_Loaded;
 
                 if (position >= 1)
                 {

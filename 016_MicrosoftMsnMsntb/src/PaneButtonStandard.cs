@@ -12,6 +12,7 @@ namespace Microsoft.Msn.Msntb
     using Microsoft.Msn.Toolbar.Common;
     using Microsoft.Msn.Toolbar.Common.FlyoutControl;
     using Microsoft.Msn.Toolbar.Common.ToolbarControls;
+    using ToolbarControls = Microsoft.Msn.Toolbar.Common.ToolbarControls;
     using Msn.Msntb;
     using Msn.Msntb.Config;
     using Microsoft.Msn.PlatformExtension;

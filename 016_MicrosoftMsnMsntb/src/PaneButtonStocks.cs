@@ -6,12 +6,10 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Threading;
 
-using Msntb;
 using Microsoft.Msn.PlatformExtension;
 using Microsoft.Msn.Toolbar.Common.ToolbarControls;
 
 using Microsoft.Msn.Msntb.Config;
-using Microsoft.Msn.Msntb.Internal;
 using Microsoft.Msn.Msntb.ObsidianCommon;
 
 namespace Microsoft.Msn.Msntb
@@ -252,11 +250,11 @@ namespace Microsoft.Msn.Msntb
             if (toContentView && this.stockDataList.Count > 0)
             {
                 this.Width = PaneButtonStocks.MaxButtonWidth;
-                VisualStateManager.GoToState(this, PaneButtonStocks.ContentView.Name, true);
+                VisualStateManager.GoToState(this, this.ContentView.Name, true);
             }
             else
             {
-                VisualStateManager.GoToState(this, PaneButtonStocks.StandardView.Name, true);
+                VisualStateManager.GoToState(this, this.StandardView.Name, true);
                 this.Width = PaneButtonStocks.originalButtonWidth;
             }
         }

@@ -16,7 +16,6 @@ using Microsoft.Msn.PlatformExtension;
 using Microsoft.Msn.Toolbar.Common.FlyoutControl;
 using System.Globalization;
 using System.Windows.Automation;
-using Microsoft.Msn.SPS.Controls;
 using System.Windows.Automation.Peers;
 
 namespace Microsoft.Msn.Msntb
@@ -236,7 +235,7 @@ namespace Microsoft.Msn.Msntb
         private static void DisableRewardsButtonInSearchSlider(bool isHidden)
         {
             Broadcaster b = PlatformApplicationBase.NativeHost.EventRegistrar.Notify_Broadcaster("SearchAppEventNode", "SearchAppEventNamespace", SearchAppEvent.ToggleRewardsButton);
-            b.RaiseEvent(SearchAppEvent.ToggleRewardsButton, isHidden);
+            b.RaiseEvent(SearchAppEvent.ToggleRewardsButton, new object[] { isHidden });
             b = null;
         }
 
@@ -278,7 +277,7 @@ namespace Microsoft.Msn.Msntb
             foreach (ButtonConfigBase buttonConfig in this.initialList)
             {
                 // Skip messenger buttons on Windows XP
-                if (buttonConfig.Type == ButtonConfigType.Messenger && xp&&
+                if (buttonConfig.Type == ButtonConfigType.WindowsLiveCommon && xp&&
                     (buttonConfig.Id == "ShareMsgr" || buttonConfig.Id == "Messenger"))
                 {
                     continue;

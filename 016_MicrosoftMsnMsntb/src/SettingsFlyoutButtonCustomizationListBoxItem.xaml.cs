@@ -5,7 +5,6 @@ using System.Windows.Input;
 
 using Microsoft.Msn.Msntb.Config;
 using Microsoft.Msn.Msntb.ObsidianCommon;
-using Microsoft.Msn.Msntb.Tracing;
 using Microsoft.Msn.PlatformExtension;
 using Microsoft.Msn.Toolbar.Common.FlyoutControl;
 

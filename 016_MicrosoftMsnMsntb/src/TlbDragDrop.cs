@@ -278,9 +278,16 @@ namespace Microsoft.Msn.Msntb
             // to indicator 3 gives enabledIndex 2, which is C at allIndex 2. Remove and Insert
             // then give [B,C,A,D], so A lands just before D. If id is not listed, Remove does
             // nothing and the id is simply inserted.
-            int allIndex = idArray.IndexOf(enabledButtons[enabledIndex].ButtonConfig.Id);
+            int allIndex = enabledIndex < enabledButtons.Count ? idArray.IndexOf(enabledButtons[enabledIndex].ButtonConfig.Id) : NOPOS;
 
             idArray.Remove(id);
+            // A drop after the last enabled button (by an id that was not among them) lands right
+            // after that button.
+            if (NOPOS == allIndex)
+            {
+                allIndex = enabledButtons.Count > 0 ? idArray.IndexOf(enabledButtons[enabledButtons.Count - 1].ButtonConfig.Id) + 1 : idArray.Count;
+            }
+
             idArray.Insert(allIndex, id);
 
             if (idArray.Count > 0)

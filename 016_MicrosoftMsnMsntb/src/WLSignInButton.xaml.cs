@@ -169,11 +169,12 @@ namespace Microsoft.Msn.Msntb
             GeneralTransform transform = signInButton.TransformToVisual(PlatformApplicationBase.Current.RootVisual);
             Point p = transform.Transform(new Point(0.0, 0.0));
 
-            // Converts the button's left edge to screen pixels. With p.X 150, DpiXscale 1.5 and
-            // Flyout.GetScreenX 400, x is 100 + 400 = 500. The int cast truncates.
-            int x = (int)(p.X / PlatformApplicationBase.Current.DpiXscale) + Flyout.GetScreenX;
+            // The button's left edge in the toolbar window; the sign-in window takes screen pixels.
+            // With p.X 150, DpiXscale 1.5 and Flyout.GetScreenX 400, x is 100 and the sign-in
+            // window opens at 500. The int cast truncates.
+            int x = (int)(p.X / PlatformApplicationBase.Current.DpiXscale);
             int y = SignInButtonHeight + Flyout.GetScreenY;
-            DialogStatusCodes status = ShowSigninAssistantDialog(x, y, cobrandingText, signUpUrl);
+            DialogStatusCodes status = ShowSigninAssistantDialog(x + Flyout.GetScreenX, y, cobrandingText, signUpUrl);
 
             // On success the button stays as the identity events leave it; only a failure
             // re-enables it here.

@@ -35,7 +35,7 @@ namespace Microsoft.Msn.Msntb
             InitializeComponent();
 
             bool isBlack = false;
-            IPlatformApplication platformApp = PlatformApplicationBase.Current;
+            PlatformApplicationBase platformApp = PlatformApplicationBase.Current;
             string colorScheme = platformApp.ColorId;
             // This is an ordinal, case-sensitive match; any other color id keeps the default look.
             if (string.Equals(colorScheme, "whiteBlack"))

@@ -13,7 +13,6 @@ namespace Microsoft.Msn.Msntb
     using System.Windows.Media;
     using System.Xml;
     using System.Xml.Linq;
-    using Microsoft.Msn.Msntb.Common;
     using Microsoft.Msn.Msntb.Config;
     using Microsoft.Msn.Msntb.ObsidianCommon;
     using Microsoft.Msn.Msntb.Tasks;

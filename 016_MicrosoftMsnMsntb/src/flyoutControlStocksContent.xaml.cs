@@ -5,11 +5,9 @@ using System.Windows.Automation;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Microsoft.Msn.Toolbar.Common.FlyoutControl;
-using Microsoft.Msn.Toolbar.Common.FlyoutModel;
 using Microsoft.Msn.PlatformExtension;
 using Microsoft.Msn.Msntb.ObsidianCommon;
 using System.Windows.Automation.Peers;
-using Microsoft.Msn.Toolbar.Common.Analytics;
 
 namespace Microsoft.Msn.Msntb
 {

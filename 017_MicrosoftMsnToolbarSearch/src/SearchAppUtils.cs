@@ -79,7 +79,7 @@ namespace Microsoft.Msn.Toolbar.Search
                 // Written with the invariant culture so that DailyPingRequired's invariant
                 // TryParse reads it back the same way.
                 string nextDailyPingTime = DateTime.Now.AddMilliseconds(dailyReportInterval).ToString(CultureInfo.InvariantCulture);
-                storage.SetStringValue(AppStrings.DailyPingStoragePath, AppStrings.DailyPingNextReportTimeFileName, nextDailyPingTime, true);
+                storage.SetEncryptedStringValue(AppStrings.DailyPingStoragePath, AppStrings.DailyPingNextReportTimeFileName, nextDailyPingTime, true);
             }
         }
 
@@ -91,7 +91,7 @@ namespace Microsoft.Msn.Toolbar.Search
 
                 // Same scheme as the daily ping, but under the Atlas key and storage path.
                 string nextDailyPingTime = DateTime.Now.AddMilliseconds(dailyReportInterval).ToString(CultureInfo.InvariantCulture);
-                storage.SetStringValue(AppStrings.DailyAtlasPingStoragePath, AppStrings.DailyPingNextReportTimeFileName, nextDailyPingTime, true);
+                storage.SetEncryptedStringValue(AppStrings.DailyAtlasPingStoragePath, AppStrings.DailyPingNextReportTimeFileName, nextDailyPingTime, true);
             }
         }
 

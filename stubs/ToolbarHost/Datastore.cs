@@ -57,12 +57,13 @@ namespace NativeToolbar
             return true;
         }
 
+        /// <summary>A file that is not there counts as deleted; false when a folder stands at that path.</summary>
         public bool DeleteFile(string path)
         {
             string full = Map(path);
             if (!File.Exists(full))
             {
-                return false;
+                return !Directory.Exists(full);
             }
             File.Delete(full);
             return true;

@@ -40,9 +40,23 @@ namespace NativeToolbar
             }
             foreach (Subscription s in targets)
             {
+                if (s.Listener != null)
+                {
+                    s.Listener(args ?? new object[0]);
+                    continue;
+                }
                 s.Owner.Post(() => Deliver(s, args ?? new object[0]));
             }
             return targets.Count;
+        }
+
+        /// <summary>The native program itself listens to an event (the typed command listen): listener gets its arguments.</summary>
+        public void Listen(string nodeType, string ns, int eventId, Action<object[]> listener)
+        {
+            lock (subscriptions)
+            {
+                subscriptions.Add(new Subscription { Listener = listener, NodeType = nodeType, Ns = ns, EventId = eventId });
+            }
         }
 
         public void RegisterNode(PluginInstanceHost owner, object target, string nodeType, string ns)
@@ -95,6 +109,7 @@ namespace NativeToolbar
             public object Target;
             public string Method, NodeType, Ns;
             public int EventId;
+            public Action<object[]> Listener;
 
             public bool Matches(string nodeType, string ns, int eventId) => NodeType == nodeType && Ns == ns && EventId == eventId;
         }
@@ -239,10 +254,37 @@ namespace NativeToolbar
             switch (method)
             {
                 case "Navigate":
-                    host.Navigate(Tab, (string)args[0]);
+                    // The flags are BrowserNavConstants; navOpenNewForegroundTab (0x10000) opens the address in a new tab.
+                    if ((System.Convert.ToInt64(args.Length > 1 ? args[1] : 0) & 0x10000) != 0)
+                    {
+                        host.NavigateNewTab((string)args[0]);
+                    }
+                    else
+                    {
+                        host.Navigate(Tab, (string)args[0]);
+                    }
                     break;
                 case "NavigateHomePage":
                     host.Navigate(Tab, host.Settings.HostString("HomePage"));
+                    break;
+                case "InitializeSecurityCenter":
+                    host.Security.RaiseSettings(Tab);
+                    break;
+                case "EnablePopupBlocker":
+                case "EnablePhishingFilter":
+                    host.Security.TurnOn(method.Substring("Enable".Length));
+                    host.Security.RaiseSettings(Tab);
+                    break;
+                case "GetPhishSite":
+                    host.Security.RaisePhishingSite(Tab);
+                    break;
+                case "StartPrivateBrowsing":
+                case "StopPrivateBrowsing":
+                    host.SetPrivateMode(Tab, method == "StartPrivateBrowsing" ? 1 : 0);
+                    break;
+                case "OpenSettings":
+                    host.Print("tab " + Tab.Id + ": the browser's pop-up blocker settings open");
+                    host.Security.RaiseSettings(Tab);
                     break;
                 default:
                     host.Print("tab " + Tab.Id + ": " + method + "(" + string.Join(", ", args.Select(a => a is object[] list ? string.Join(", ", list) : a)) + ")");

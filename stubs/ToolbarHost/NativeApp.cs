@@ -1,7 +1,8 @@
 // Part of the plain stand-in for the native toolbar program: the native app object and its bridges.
 using System;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 
 namespace NativeToolbar
 {
@@ -37,9 +38,19 @@ namespace NativeToolbar
             host.Print(instance.Name + ": " + text.Split('\n')[0].TrimEnd());
         }
 
-        /// <summary>Native extension DLLs do not exist here: null, which the caller reports as not found.</summary>
+        /// <summary>Native extension DLLs do not exist here: the security center's is played by SecurityExtension;
+        /// any other is null, which the caller reports as not found.</summary>
         public object LoadExtension(string path)
         {
+            if (SecurityExtension.IsPath(path))
+            {
+                return new SecurityExtension(host);
+            }
+            NativeObject extension = host.ComponentExtension(path);
+            if (extension != null)
+            {
+                return extension;
+            }
             host.Print(instance.Name + ": LoadExtension " + path + ": not found");
             return null;
         }
@@ -54,7 +65,7 @@ namespace NativeToolbar
 
         public double GetWindowHeight() => instance.Height;
 
-        public void CloseWindow() => instance.Closed = true;
+        public void CloseWindow() => host.CloseWindow(instance);
 
         public void ShowWindow() => instance.Visible = true;
 
@@ -117,7 +128,14 @@ namespace NativeToolbar
 
         public RegistryStore CreateRegistryStore(string topLevelKey) => new RegistryStore(host.Registry, topLevelKey);
 
-        public void StartPrivateBrowsing() => host.Print(instance.Name + ": StartPrivateBrowsing (a private browser window would open)");
+        /// <summary>IE's InPrivate browsing: a new private browser window, played by a new active tab in private mode.</summary>
+        public void StartPrivateBrowsing() => host.OpenPrivateTab();
+
+        /// <summary>The drag image of a dragged button (screen pixels); the drop is played by the DragDropBridge calls.</summary>
+        public void CaptureDragImage(int x, int y, int width, int height) => host.Print(instance.Name + ": drag image " + x + "," + y + " " + width + "x" + height);
+
+        /// <summary>The native drag loop: it ends at once here; the user drops with: call &lt;instance&gt; DragDropBridge ...</summary>
+        public void BeginDragDrop(string id) => host.Print(instance.Name + ": dragging " + id);
 
         public void ClearUpdateCEIPKey(string name) => host.Settings.RemoveSystemInformation(name);
 
@@ -138,17 +156,12 @@ namespace NativeToolbar
 
         public UserSysInfoStore GetUserSysInfoRegStore() => host.UserSysInfo;
 
-        public object CreateFlyout(string xap, string data)
-        {
-            host.Print("CreateFlyout " + xap + " " + data + ": not yet");
-            return null;
-        }
+        /// <summary>A new flyout window with its own instance of the .xap (see ToolbarHost.OpenFlyout); the rectangle is left, top, right, bottom.</summary>
+        public FlyoutWindow CreateFlyout(string xap, string data, int globalId, double left, double top, double right, double bottom, int style, int extStyle, long sessionId, double maxWidth, double maxHeight) =>
+            host.OpenFlyout(xap, data, globalId, left, top, right, bottom, sessionId, false);
 
-        public object CreateModal(string xap, string data)
-        {
-            host.Print("CreateModal " + xap + " " + data + ": not yet");
-            return null;
-        }
+        public FlyoutWindow CreateModal(string xap, string data, int globalId, double left, double top, double right, double bottom, int style, int extStyle, long sessionId, double maxWidth, double maxHeight) =>
+            host.OpenFlyout(xap, data, globalId, left, top, right, bottom, sessionId, true);
 
         public AppFileSystem GetFileSystem() => new AppFileSystem(host.Datastore);
 
@@ -237,7 +250,10 @@ namespace NativeToolbar
         public string GetDefaultBrowserLanguage() => host.Settings.HostString("BrowserLanguage");
     }
 
-    /// <summary>The application manager's package tools. A package (.cab) here is a zip; there are no certificates to check.</summary>
+    /// <summary>
+    /// The application manager's package tools. A package is a cabinet (.cab); the cabinet tool gcab (Debian package
+    /// gcab) lists and extracts it. There are no certificates here: a package passes the check when it is a readable cabinet.
+    /// </summary>
     public sealed class AppDownloader : NativeObject
     {
         private readonly Datastore store;
@@ -247,18 +263,31 @@ namespace NativeToolbar
             this.store = store;
         }
 
-        public bool VerifyPackageCert(string path) => store.FileExists(path);
+        public bool VerifyPackageCert(string path) => store.FileExists(path) && Cabinet("-t", store.Map(path));
 
-        public bool Extract(string cabPath, string extractTo)
+        public bool Extract(string cabPath, string extractTo) => store.FileExists(cabPath) && Cabinet("-x", "-C", store.Map(extractTo), store.Map(cabPath));
+
+        /// <summary>Runs gcab; true when it succeeds.</summary>
+        private static bool Cabinet(params string[] arguments)
         {
+            ProcessStartInfo start = new ProcessStartInfo("gcab") { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (string argument in arguments)
+            {
+                start.ArgumentList.Add(argument);
+            }
             try
             {
-                ZipFile.ExtractToDirectory(store.Map(cabPath), store.Map(extractTo), true);
-                return true;
+                using (Process process = Process.Start(start))
+                {
+                    process.StandardOutput.ReadToEnd();
+                    process.StandardError.ReadToEnd();
+                    process.WaitForExit();
+                    return process.ExitCode == 0;
+                }
             }
-            catch (Exception e) when (e is IOException || e is InvalidDataException || e is UnauthorizedAccessException)
+            catch (Win32Exception e)
             {
-                return false;
+                throw new InvalidOperationException("gcab is needed to read cabinets (apt-get install gcab): " + e.Message, e);
             }
         }
     }

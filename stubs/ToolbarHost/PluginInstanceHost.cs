@@ -45,6 +45,9 @@ namespace NativeToolbar
         public string ToolTip;
         public int HotKeys;
 
+        /// <summary>A flyout window's instance (its window closing ends it), and whether CreateInstance has returned.</summary>
+        public bool IsFlyout, Rendered;
+
         /// <summary>What InvokeCatastrophicUI showed.</summary>
         public List<string> CatastrophicUI { get; } = new List<string>();
 
@@ -62,7 +65,12 @@ namespace NativeToolbar
 
         public string DumpTree() => (string)RunFunc("DumpTree");
 
+        /// <summary>Lays the instance's root visual out as wide as its window.</summary>
+        public void SetWidth(double width) => Call("SetWidth", width);
+
         public string Click(string element) => (string)RunFunc("Click", element);
+
+        public string Hover(string element) => (string)RunFunc("Hover", element);
 
         public string TypeText(string element, string text) => (string)RunFunc("TypeText", element, text);
 

@@ -25,7 +25,7 @@ namespace NativeToolbar
     /// The native toolbar program and the browser around it: it lays out the profile, starts the task host and
     /// the toolbar instances, answers their native calls, and takes the user's typed commands.
     /// </summary>
-    public sealed class ToolbarHost : IDisposable
+    public sealed partial class ToolbarHost : IDisposable
     {
         private const int LoadTimeoutMs = 60000;
         private readonly ToolbarHostOptions options;
@@ -36,6 +36,7 @@ namespace NativeToolbar
         private StringBuilder capture;
         private long lastTabId;
         private DropDownPage dropDown;
+        private readonly SearchAppNode searchApp;
 
         public ToolbarHost(ToolbarHostOptions options)
         {
@@ -57,6 +58,8 @@ namespace NativeToolbar
             SystemInformation = new SystemInformationBag(Settings);
             UserSysInfo = new UserSysInfoStore(Path.Combine(Profile, "usersysinfo.xml"));
             seaPortLogger = new SeaPortLoggerNode(Path.Combine(Profile, "seaport.log"));
+            Security = new BrowserSecurity(this);
+            searchApp = new SearchAppNode(this);
             WebStandIn.Use(Profile, Path.GetFullPath(options.Web));
         }
 
@@ -67,6 +70,7 @@ namespace NativeToolbar
         public SystemInformationBag SystemInformation { get; }
         public UserSysInfoStore UserSysInfo { get; }
         public EventHub Events { get; } = new EventHub();
+        public BrowserSecurity Security { get; }
         public List<string> Launched { get; } = new List<string>();
         public bool Quit { get; private set; }
         public BrowserTab ActiveTab { get; private set; }
@@ -149,7 +153,9 @@ namespace NativeToolbar
             tab.Title = title;
             Events.Raise("WEBBROWSER", tab.Ns, 1010, new object[] { url, string.Empty, string.Empty, string.Empty, "GET", url, true, tab.Id });
             Events.Raise("WEBBROWSER", tab.Ns, 1000, new object[] { title, url, true, uri == null ? string.Empty : tab.CookiesOf(uri.Host), tab.Id });
+            Security.Navigated(tab);
             Print("tab " + tab.Id + ": navigated to " + url);
+            DetectForms(tab, page);
         }
 
         /// <summary>The directory's nodes: each tab's WEBBROWSER, the SEAPORT_LOGGER, then nodes published by managed code.</summary>
@@ -163,12 +169,22 @@ namespace NativeToolbar
                     return tab.Node;
                 }
             }
+            if (nodeType == "NODETYPE_SEARCHAPP" && ns == "NAMESPACE_SEARCHAPP")
+            {
+                return searchApp;
+            }
             return nodeType == "SEAPORT_LOGGER" && ns == "SEAPORT_LOGGER" ? seaPortLogger : Events.FindManagedNode(nodeType, ns);
         }
 
         public void Dispose()
         {
-            foreach (PluginInstanceHost instance in instances)
+            // Open flyout windows close first; closing one ends its instance.
+            foreach (PluginInstanceHost flyout in Snapshot().Where(i => i.IsFlyout))
+            {
+                CloseWindow(flyout);
+            }
+            WaitPending();
+            foreach (PluginInstanceHost instance in Snapshot().Where(i => !i.IsFlyout))
             {
                 try
                 {
@@ -202,6 +218,20 @@ namespace NativeToolbar
                 instance.Height = Settings.HostNumber("ToolbarHeight");
             }
             instances.Add(instance);
+            LoadInstance(instance, "Toolbar", string.Empty, ActiveTab?.Id);
+            if (name == "toolbar")
+            {
+                //instance.SetWidth(instance.Width);
+            }
+        }
+
+        /// <summary>
+        /// Starts the Loader in a new instance as the native program does: PlatformLoaded, ApplicationLoaded, the DPI
+        /// scales, CreateInstance(type, data, GlobalId), then CreateContext for each tab and ActivateContext(activeTab).
+        /// </summary>
+        private void LoadInstance(PluginInstanceHost instance, string type, string data, long? activeTab)
+        {
+            string name = instance.Name, app = instance.StartupApp;
             Print(name + ": load context created");
             instance.Start("Loader", "Microsoft.Msn.Toolbar.Loader.App", new Dictionary<string, string> { { "StartupApp", app } });
             Print(name + ": Loader started (StartupApp=" + app + ")");
@@ -219,17 +249,23 @@ namespace NativeToolbar
             instance.InvokeScriptable("App", "SetApplicationDpiScales", dpiX, dpiY, 96.0);
             Print(name + ": SetApplicationDpiScales(" + dpiX + ", " + dpiY + ", 96)");
             Type instanceType = instance.GetType("PlatformExtension", "Microsoft.Msn.PlatformExtension.InstanceType");
-            instance.InvokeScriptable("App", "CreateInstance", Convert.ToInt32(Enum.Parse(instanceType, "Toolbar")), string.Empty, instance.GlobalId);
-            Print(name + ": CreateInstance(Toolbar, \"\", " + instance.GlobalId + ")");
-            foreach (BrowserTab tab in tabs.ToList())
+            instance.InvokeScriptable("App", "CreateInstance", Convert.ToInt32(Enum.Parse(instanceType, type)), data, instance.GlobalId);
+            Print(name + ": CreateInstance(" + type + ", \"" + data + "\", " + instance.GlobalId + ")");
+            instance.Rendered = true;
+            List<BrowserTab> open;
+            lock (tabs)
+            {
+                open = tabs.ToList();
+            }
+            foreach (BrowserTab tab in open)
             {
                 instance.InvokeScriptable("App", "CreateContext", tab.Id);
                 Print(name + ": CreateContext(" + tab.Id + ")");
             }
-            if (ActiveTab != null)
+            if (activeTab != null)
             {
-                instance.InvokeScriptable("App", "ActivateContext", ActiveTab.Id);
-                Print(name + ": ActivateContext(" + ActiveTab.Id + ")");
+                instance.InvokeScriptable("App", "ActivateContext", activeTab.Value);
+                Print(name + ": ActivateContext(" + activeTab.Value + ")");
             }
         }
 
@@ -244,8 +280,11 @@ namespace NativeToolbar
             return tab;
         }
 
-        public PluginInstanceHost Instance(string name) =>
-            instances.FirstOrDefault(i => i.Name == name) ?? throw new ArgumentException("no instance " + name + " (see: instances)");
+        public PluginInstanceHost Instance(string name)
+        {
+            PluginInstanceHost instance = Snapshot().FirstOrDefault(i => i.Name == name) ?? throw new ArgumentException("no instance " + name + " (see: instances)");
+            return instance.IsFlyout && instance.Closed ? throw new ArgumentException(name + " is closed") : instance;
+        }
 
         private BrowserTab Tab(string number)
         {
@@ -258,7 +297,7 @@ namespace NativeToolbar
         /// <summary>Calls "App".member(id) on every loaded instance.</summary>
         private void ForEachApp(string member, long id)
         {
-            foreach (PluginInstanceHost instance in instances.Where(i => i.ApplicationLoaded.IsSet))
+            foreach (PluginInstanceHost instance in Snapshot().Where(i => i.ApplicationLoaded.IsSet && !(i.IsFlyout && i.Closed)))
             {
                 instance.InvokeScriptable("App", member, id);
                 Print(instance.Name + ": " + member + "(" + id + ")");
@@ -275,7 +314,7 @@ namespace NativeToolbar
                 case "":
                     break;
                 case "instances" when n == 1:
-                    foreach (PluginInstanceHost i in instances)
+                    foreach (PluginInstanceHost i in Snapshot())
                     {
                         Print(i.Name + " (" + i.StartupApp + ") " + (i.ApplicationLoaded.IsSet ? "loaded" : "loading") + ", window " + i.X + "," + i.Y + " " + i.Width + "x" + i.Height
                             + (i.Visible ? "" : " hidden") + (i.Active ? " active" : "") + (i.Closed ? " closed" : "")
@@ -287,6 +326,9 @@ namespace NativeToolbar
                     break;
                 case "click" when n == 3:
                     Print(Instance(words[1]).Click(words[2]) ?? "clicked " + words[2]);
+                    break;
+                case "hover" when n == 3:
+                    Print(Instance(words[1]).Hover(words[2]) ?? "mouse over " + words[2]);
                     break;
                 case "type" when n >= 4:
                     Print(Instance(words[1]).TypeText(words[2], Rest(3)) ?? "typed into " + words[2]);
@@ -308,8 +350,17 @@ namespace NativeToolbar
                     Navigate(ActiveTab ?? throw new InvalidOperationException("no tab open"), words[1]);
                     break;
                 case "event" when n >= 4:
+                    Security.Observe(words[1], words[2], int.Parse(words[3], CultureInfo.InvariantCulture), words.Skip(4).Cast<object>().ToArray());
                     int count = Events.Raise(words[1], words[2], int.Parse(words[3], CultureInfo.InvariantCulture), words.Skip(4).Cast<object>().ToArray());
                     Print("event " + words[3] + " sent to " + count + " subscriber(s)");
+                    break;
+                case "wl" when n >= 2:
+                    WindowsLive.Command(words);
+                    break;
+                case "listen" when n == 4:
+                    string heard = words[1] + " " + words[2] + " " + words[3];
+                    Events.Listen(words[1], words[2], int.Parse(words[3], CultureInfo.InvariantCulture), args => Print("heard " + heard + ": " + string.Join(", ", args)));
+                    Print("listening to " + heard);
                     break;
                 case "wait" when n == 2:
                     Thread.Sleep(int.Parse(words[1], CultureInfo.InvariantCulture));
@@ -317,7 +368,7 @@ namespace NativeToolbar
                     Print("waited " + words[1] + " ms");
                     break;
                 case "errors" when n == 1:
-                    List<string> errors = instances.SelectMany(i => i.Errors.Concat(i.CatastrophicUI).Select(e => i.Name + ": " + e)).ToList();
+                    List<string> errors = Snapshot().SelectMany(i => i.Errors.Concat(i.CatastrophicUI).Select(e => i.Name + ": " + e)).ToList();
                     Print(errors.Count == 0 ? "no errors" : string.Join(Environment.NewLine, errors));
                     break;
                 case "page" when n >= 2 && dropDown != null:
@@ -327,7 +378,7 @@ namespace NativeToolbar
                     Quit = true;
                     break;
                 default:
-                    Print("unknown command: " + line + " (instances, tree, click, type, key, select, call, tab, navigate, event, wait, errors, quit)");
+                    Print("unknown command: " + line + " (instances, tree, click, hover, type, key, select, call, tab, navigate, event, listen, wl, wait, errors, quit)");
                     break;
             }
         }
@@ -379,8 +430,8 @@ namespace NativeToolbar
         {
             for (int round = 0; round < 10; round++)
             {
-                bool idle = true;
-                foreach (PluginInstanceHost instance in instances)
+                bool idle = WaitPending();
+                foreach (PluginInstanceHost instance in Snapshot().Where(i => !(i.IsFlyout && i.Closed)))
                 {
                     idle &= instance.WaitIdle(10000);
                 }

@@ -57,10 +57,8 @@ namespace Microsoft.Msn.Toolbar.Search.Tasks
         {
             this.timer.Tick += TimerTick;
 
-            bool decryption = true;
-
-            string nextReportTimeCached = this.storage.GetStringValue(AppStrings.DailyAtlasPingStoragePath,
-                AppStrings.DailyPingNextReportTimeFileName, decryption);
+            string nextReportTimeCached = this.storage.GetDecryptedStringValue(AppStrings.DailyAtlasPingStoragePath,
+                AppStrings.DailyPingNextReportTimeFileName, true);
 
             if (!string.IsNullOrEmpty(nextReportTimeCached))
             {
@@ -130,19 +128,17 @@ namespace Microsoft.Msn.Toolbar.Search.Tasks
                 // add one to interval report day for this scenario
                 this.nextReportTime = current.AddMilliseconds(this.reportInterval);
 
-                bool encryption = true;
-
                 // check cached value before assign to it.
-                string nextReportTimeCached = this.storage.GetStringValue(AppStrings.DailyAtlasPingStoragePath,
-                    AppStrings.DailyPingNextReportTimeFileName, encryption);
+                string nextReportTimeCached = this.storage.GetDecryptedStringValue(AppStrings.DailyAtlasPingStoragePath,
+                    AppStrings.DailyPingNextReportTimeFileName, true);
 
                 // Only when nothing is cached yet is the current time stored, so a value exists
                 // for the next load.
                 if (string.IsNullOrEmpty(nextReportTimeCached))
                 {
-                    this.storage.SetStringValue(AppStrings.DailyAtlasPingStoragePath,
+                    this.storage.SetEncryptedStringValue(AppStrings.DailyAtlasPingStoragePath,
                         AppStrings.DailyPingNextReportTimeFileName, current.ToString(CultureInfo.InvariantCulture),
-                        encryption);
+                        true);
                 }
 
                 // The new due time is persisted only after a sent ping and only when the search
@@ -166,11 +162,9 @@ namespace Microsoft.Msn.Toolbar.Search.Tasks
                     // Sign of no fathers first run scenario
                     if (searchAppMessageSink)
                     {
-                    encryption = true;
-                    
-                    this.storage.SetStringValue(AppStrings.DailyAtlasPingStoragePath,
+                        this.storage.SetEncryptedStringValue(AppStrings.DailyAtlasPingStoragePath,
                             AppStrings.DailyPingNextReportTimeFileName, this.nextReportTime.ToString(CultureInfo.InvariantCulture),
-                            encryption);
+                            true);
 
                         this.systemInfo.WriteAppIsolated(AppStrings.DailyAtlasPingDoneOnLoad,
                             this.nextReportTime.ToString(CultureInfo.InvariantCulture));

@@ -57,10 +57,8 @@ namespace Microsoft.Msn.Toolbar.Search.Tasks
         {
             this.timer.Tick += TimerTick;
 
-            bool encryption = true;
-
-            string nextReportTimeCached = this.storage.GetStringValue(AppStrings.DailyPingStoragePath,
-                AppStrings.DailyPingNextReportTimeFileName, encryption);
+            string nextReportTimeCached = this.storage.GetDecryptedStringValue(AppStrings.DailyPingStoragePath,
+                AppStrings.DailyPingNextReportTimeFileName, true);
 
             if (!string.IsNullOrEmpty(nextReportTimeCached))
             {
@@ -186,17 +184,16 @@ namespace Microsoft.Msn.Toolbar.Search.Tasks
                 this.nextReportTime = current.AddMilliseconds(this.reportInterval);
 
                 // check cached value before assign to it.
-                bool encryption = true;
-                string nextReportTimeCached = this.storage.GetStringValue(AppStrings.DailyPingStoragePath,
-                    AppStrings.DailyPingNextReportTimeFileName, encryption);
+                string nextReportTimeCached = this.storage.GetDecryptedStringValue(AppStrings.DailyPingStoragePath,
+                    AppStrings.DailyPingNextReportTimeFileName, true);
 
                 // Only when nothing is cached yet is the current time stored, so a value exists
                 // for the next load.
                 if (string.IsNullOrEmpty(nextReportTimeCached))
                 {
-                    this.storage.SetStringValue(AppStrings.DailyPingStoragePath,
+                    this.storage.SetEncryptedStringValue(AppStrings.DailyPingStoragePath,
                         AppStrings.DailyPingNextReportTimeFileName, current.ToString(CultureInfo.InvariantCulture),
-                        encryption);
+                        true);
                 }
 
                 // The new due time is persisted only after a sent ping and only when the search
@@ -220,10 +217,9 @@ namespace Microsoft.Msn.Toolbar.Search.Tasks
                     // Sign of no fathers first run scenario
                     if (searchAppMessageSink)
                     {
-                        encryption = true;
-                        this.storage.SetStringValue(AppStrings.DailyPingStoragePath,
+                        this.storage.SetEncryptedStringValue(AppStrings.DailyPingStoragePath,
                             AppStrings.DailyPingNextReportTimeFileName, this.nextReportTime.ToString(CultureInfo.InvariantCulture),
-                            encryption);
+                            true);
 
 
                     this.systemInfo.WriteAppIsolated(AppStrings.DailyPingDoneOnLoad,

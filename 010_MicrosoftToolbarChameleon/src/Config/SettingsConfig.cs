@@ -72,7 +72,7 @@ namespace Microsoft.Toolbar.Chameleon.Config
             this.initialized = false;
             // Replaces only the AppManager entry; every other component keeps whatever an earlier
             // Initialize set.
-            this.controlTypes["AppManager"] = new List<ControlType> { ControlType.SettingsPanel };
+            this.controlTypes["AppManager"] = new List<ControlType> { ControlType.Task };
             this.initialized = true;
         }
 

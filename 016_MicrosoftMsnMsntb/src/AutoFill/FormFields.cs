@@ -29,10 +29,11 @@ namespace Microsoft.Msn.Msntb.AutoFill
         /// </summary>
         public bool HasFields
         {
-            // Set true only by ParseFormData. ParsePostData always leaves it false.
+            // Set true only by ParseFormData. ParsePostData always leaves it false, and a cleared
+            // list has no fields.
             get
             {
-                return this.hasFields;
+                return this.hasFields && this.Count > 0;
             }
         }
 

@@ -12,6 +12,7 @@ namespace Microsoft.Msn.Msntb.AutoFill
     using System.Xml.Linq;
     using Microsoft.Msn.PlatformExtension;
     using Microsoft.Msn.Toolbar.Common.ToolbarControls;
+    using Microsoft.Msn.Msntb.ObsidianCommon;
 
     /// <summary>
     /// PaneButton class for AutoFill.
@@ -146,7 +147,7 @@ namespace Microsoft.Msn.Msntb.AutoFill
             // While this is false, the next ValidateFormData call skips LogFormData once and then
             // resets it to true.
             this.logNavigation = false;
-            FlyoutMgr.Close();
+            Microsoft.Msn.Msntb.FlyoutMgr.Close();
             this.Autofill(true);
         }
 

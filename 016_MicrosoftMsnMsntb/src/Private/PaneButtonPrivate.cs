@@ -9,7 +9,6 @@ using System.Windows.Resources;
 using System.Globalization;
 using Microsoft.Msn.Toolbar.Common.ToolbarControls;
 using Microsoft.Msn.PlatformExtension;
-using Microsoft.Msn.Toolbar.Common.FoundationExtensions;
 using WebBrowser = Microsoft.Msn.PlatformExtension.WebBrowser;
 
 namespace Microsoft.Msn.Msntb.Private
@@ -85,16 +84,17 @@ namespace Microsoft.Msn.Msntb.Private
                     switch (type)
                     {
                         case WebBrowserType.InternetExplorer:
+                            // A normal window starts private browsing, a private one stops it.
                             // Modes other than the ones tested here open no dialog for this
                             // browser.
-                            if (PrivateBrowsingMode.InPrivate == mode.Value) LaunchDialog(DialogStatusCodes.StartPrivateBrowsingIE);
-                            else if (PrivateBrowsingMode.Normal == mode.Value) LaunchDialog(DialogStatusCodes.StopPrivateBrowsingIE);
+                            if (PrivateBrowsingMode.Normal == mode.Value) LaunchDialog(DialogStatusCodes.StartPrivateBrowsingIE);
+                            else if (PrivateBrowsingMode.InPrivate == mode.Value) LaunchDialog(DialogStatusCodes.StopPrivateBrowsingIE);
                             break;
                         case WebBrowserType.Firefox:
                             // Firefox has a third mode, permanent private browsing, which gets its
                             // own stop dialog.
-                            if (PrivateBrowsingMode.InPrivate == mode.Value) LaunchDialog(DialogStatusCodes.StartPrivateBrowsingFF);
-                            else if (PrivateBrowsingMode.Normal == mode.Value) LaunchDialog(DialogStatusCodes.StopPrivateBrowsingFF);
+                            if (PrivateBrowsingMode.Normal == mode.Value) LaunchDialog(DialogStatusCodes.StartPrivateBrowsingFF);
+                            else if (PrivateBrowsingMode.InPrivate == mode.Value) LaunchDialog(DialogStatusCodes.StopPrivateBrowsingFF);
                             else if (PrivateBrowsingMode.FirefoxPermanentPBMDetected == mode.Value) LaunchDialog(DialogStatusCodes.StopPrivateBrowsingFFperm);
                             break;
                         default:
@@ -234,9 +234,9 @@ namespace Microsoft.Msn.Msntb.Private
                 {
                     if (WebBrowserType.InternetExplorer == type)
                     {
-                        // Outside InPrivate mode the button listens for the ignored-message event.
+                        // In InPrivate mode the button listens for the ignored-message event.
                         // If the stop dialog was already marked as seen, it starts disabled.
-                        if (PrivateBrowsingMode.InPrivate != mode.Value)
+                        if (PrivateBrowsingMode.InPrivate == mode.Value)
                         {
                             ToolbarEvents.Instance.StopPrivateModeIEMessageIgnored += new Action(StopPrivateModeIEMessageIgnoredHandler);
 

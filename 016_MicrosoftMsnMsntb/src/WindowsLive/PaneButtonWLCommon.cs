@@ -265,9 +265,10 @@ namespace Microsoft.Msn.Msntb.WindowsLive
                 LogToSeaPort(buttonData, currentUserSignedIn);
 
                 FlyoutMgr.Close();
-                // The dialog is placed 36 units below the flyout screen Y.
+                // The sign-in window takes screen pixels: 36 units below the toolbar, under the
+                // button.
                 int flyoutYPos = 36 + Flyout.GetScreenY;
-                statusCode = WLSignInButton.ShowSigninAssistantDialog(flyoutXPos, flyoutYPos, null, WLSettings.Instance.GetUrlForLink("LiveIdSignUp", App.CurrentInstance.Identity));
+                statusCode = WLSignInButton.ShowSigninAssistantDialog(flyoutXPos + Flyout.GetScreenX, flyoutYPos, null, WLSettings.Instance.GetUrlForLink("LiveIdSignUp", App.CurrentInstance.Identity));
             }
             else
             {

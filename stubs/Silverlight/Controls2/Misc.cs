@@ -238,6 +238,17 @@ namespace System.Windows.Controls
         {
             this.Maximum = 100;
         }
+
+        // What the user sees of a progress bar: how full it is, as a whole percentage ("NaN%" for no value).
+        internal override string StandInText
+        {
+            get
+            {
+                double range = this.Maximum - this.Minimum;
+                double share = range > 0 ? (this.Value - this.Minimum) / range : 0;
+                return Math.Round(share * 100).ToString(Globalization.CultureInfo.InvariantCulture) + "%";
+            }
+        }
     }
 
     public class Slider : RangeBase

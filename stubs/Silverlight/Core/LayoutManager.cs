@@ -14,6 +14,9 @@ namespace System.Windows
         private static bool raising;
         private static bool dirty;
 
+        // The plug-in's width when the host gives one: the root is laid out that wide, else at its own size.
+        internal static double RootWidth = double.PositiveInfinity;
+
         // Makes element a layout root (the RootVisual): its tree becomes live and gets Loaded and layout.
         internal static void SetRoot(UIElement old, UIElement root)
         {
@@ -104,8 +107,8 @@ namespace System.Windows
             {
                 foreach (UIElement root in Roots.ToArray())
                 {
-                    root.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                    root.Arrange(new Rect(0, 0, root.DesiredSize.Width, root.DesiredSize.Height));
+                    root.Measure(new Size(RootWidth, double.PositiveInfinity));
+                    root.Arrange(new Rect(0, 0, double.IsInfinity(RootWidth) ? root.DesiredSize.Width : RootWidth, root.DesiredSize.Height));
                 }
             }
             finally

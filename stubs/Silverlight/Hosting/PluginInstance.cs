@@ -127,6 +127,16 @@ namespace System.Windows.Hosting   // stand-in plumbing, not Silverlight API
             Dispatcher.Main.Invoke(action);
         }
 
+        // The plug-in's width (the native window's): RootVisual is laid out that wide from now on.
+        public static void SetWidth(double width)
+        {
+            Run(delegate
+            {
+                LayoutManager.RootWidth = width;
+                LayoutManager.Invalidate();
+            });
+        }
+
         public static bool WaitIdle(int timeoutMs)
         {
             return Dispatcher.Main.WaitIdle(timeoutMs);
@@ -201,6 +211,16 @@ namespace System.Windows.Hosting   // stand-in plumbing, not Silverlight API
             {
                 MoveMouseTo(element);
                 element.OnStandInClick();
+                return null;
+            });
+        }
+
+        // Hover: the mouse moves onto the element (MouseEnter on it and its ancestors, MouseLeave on what it left).
+        public static string Hover(string elementName)
+        {
+            return OnElement(elementName, true, delegate(UIElement element)
+            {
+                MoveMouseTo(element);
                 return null;
             });
         }
@@ -298,9 +318,18 @@ namespace System.Windows.Hosting   // stand-in plumbing, not Silverlight API
             return result;
         }
 
-        // The element with that x:Name in RootVisual's tree: by Name first, then through the namescopes met.
+        // The element with that x:Name in RootVisual's tree: by Name first, then through the namescopes met, then by
+        // AutomationProperties.AutomationId or its end (elements made in code have no name). "outer/inner" finds inner
+        // inside the element outer (names repeat across controls).
         private static UIElement Find(UIElement root, string name)
         {
+            int slash = name.LastIndexOf('/');
+            if (slash > 0)
+            {
+                UIElement outer = Find(root, name.Substring(0, slash));
+                return outer == null ? null : Find(outer, name.Substring(slash + 1));
+            }
+
             List<UIElement> all = new List<UIElement>();
             Collect(root, all);
             foreach (UIElement e in all)
@@ -314,6 +343,18 @@ namespace System.Windows.Hosting   // stand-in plumbing, not Silverlight API
                 UIElement found = e.StandInNameScope == null ? null : e.StandInNameScope.Find(name) as UIElement;
                 if (found != null)
                     return found;
+            }
+            foreach (UIElement e in all)
+            {
+                if (Automation.AutomationProperties.GetAutomationId(e) == name)
+                    return e;
+            }
+            // The end of an AutomationId, after a '-' ("Button-Standard-News" for "...-Button-Standard-News").
+            foreach (UIElement e in all)
+            {
+                string id = Automation.AutomationProperties.GetAutomationId(e);
+                if (id != null && id.EndsWith("-" + name, StringComparison.Ordinal))
+                    return e;
             }
             return null;
         }

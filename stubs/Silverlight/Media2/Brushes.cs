@@ -95,6 +95,22 @@ namespace System.Windows.Media
             return new Point(point.X * this.ScaleX, point.Y * this.ScaleY);
         }
     }
+
+    // Moves points by (X, Y).
+    public sealed class TranslateTransform : Transform
+    {
+        public TranslateTransform()
+        {
+        }
+
+        public double X { get; set; }
+        public double Y { get; set; }
+
+        internal override Point TransformPoint(Point point)
+        {
+            return new Point(point.X + this.X, point.Y + this.Y);
+        }
+    }
 }
 
 namespace System.Windows.Media.Effects

@@ -49,8 +49,8 @@ namespace Microsoft.Msn.Blinky
         private static Logging instance = new Logging();
 
         /// <summary>
-        /// Set to null by Dispose; the Add and Flush methods check it to tell whether logging is
-        /// still active.
+        /// Set to null by Dispose and made again by Initialize; the Add and Flush methods check it to
+        /// tell whether logging is active.
         /// </summary>
         private SeaPortLogger seaPortLogger;
 
@@ -141,6 +141,12 @@ namespace Microsoft.Msn.Blinky
             // Held weakly; if the system information object is collected, ReadLocale keeps the
             // previous locale.
             this.sysInfo = new WeakReference(sysInfo);
+
+            // A logger dropped by Dispose is made again, so logging resumes after a UI re-init.
+            if (this.seaPortLogger == null)
+            {
+                this.seaPortLogger = new SeaPortLogger();
+            }
 
             this.ReadLocale();
             // Built once per Initialize, so a later ReadLocale updates the locale field but not

@@ -8,5 +8,12 @@ namespace Microsoft.Msn.Blinky
         Pp = 0,
         Pf = 1,
         Ps = 2,
+
+        /// <summary>
+        /// The names the features are created with; aliases, so the logs keep the short codes.
+        /// </summary>
+        PopupBlocker = Pp,
+        PhishingFilter = Pf,
+        KnownPhishingSite = Ps,
     }
 }

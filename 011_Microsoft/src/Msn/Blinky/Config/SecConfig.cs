@@ -15,5 +15,15 @@ namespace Microsoft.Msn.Blinky.Config
         LinkUpgradeIE = 3,
         LinkUpgradeFF = 4,
         LinkSecCenterLearnMore = 5,
+
+        /// <summary>
+        /// The names the flyout and the features read the links by; aliases, so settings.xml keeps the
+        /// element names above.
+        /// </summary>
+        SettingsUrl = LinkFlyoutTitle,
+        SecurityCenter = LinkSecCenterLearnMore,
+        UrlIEBlockedSite = LinkPhishingLearnMore,
+        UrlDynamicTransferArticle = LinkSiteSafetyLearnMore,
+        UrlIEFilter = LinkUpgradeIE,
     }
 }

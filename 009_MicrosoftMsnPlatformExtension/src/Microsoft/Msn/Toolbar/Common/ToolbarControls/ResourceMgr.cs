@@ -1371,8 +1371,10 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
             string newDistribSettings = distribSettingsOverrides == null ? null : distribSettingsOverrides.ToString();
             string newDistribGlobalSettings = distribGlobalSettingsOverrides == null ? null : distribGlobalSettingsOverrides.ToString();
 
-            // The primary overrides are not part of this comparison, so a change only in the
-            // primary file is picked up when something else has changed too.
+            // The primary overrides come from the component's own file, which does not change
+            // while it runs, so they are taken every time and are not part of the comparison.
+            this.primarySettingsOverrides = primarySettingsOverrides;
+            this.primaryGlobalSettingsOverrides = primaryGlobalSettingsOverrides;
             if (this.version != tempVersion ||
                 this.extraResourceVersion != tempExtraResourceVersion ||
                 !string.Equals(this.resourceLink, tempResourceLink, StringComparison.OrdinalIgnoreCase) ||
@@ -1386,8 +1388,6 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
                 this.extraResourceVersion = tempExtraResourceVersion;
                 this.resourceLink = tempResourceLink;
                 this.extraResourceFiles = tempExtraResourceFiles;
-                this.primarySettingsOverrides = primarySettingsOverrides;
-                this.primaryGlobalSettingsOverrides = primaryGlobalSettingsOverrides;
                 this.distribSettingsOverrides = distribSettingsOverrides;
                 this.distribGlobalSettingsOverrides = distribGlobalSettingsOverrides;
                 this.instanceGlobalSettingsOverrides = instanceGlobalSettingsOverrides;

@@ -1,0 +1,10 @@
+namespace Microsoft.Msn.AppManager
+{
+    /// <summary>
+    /// Element names of the test environment file.
+    /// </summary>
+    internal static class Constants
+    {
+        internal const string DisableVerify = "DisableVerify";
+    }
+}
