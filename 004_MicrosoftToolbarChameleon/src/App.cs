@@ -628,6 +628,13 @@ namespace Microsoft.Toolbar.Chameleon
                 defaultSettingsPanel = 2;
             }
 
+            // The indexes count the Search tab, which only the search app (Kiev) adds; without it the
+            // AutoFill tab sits one place higher.
+            if (!this.IsControlSupported("Kiev", ControlType.SearchOptions))
+            {
+                defaultSettingsPanel--;
+            }
+
             CreateSettingsFlyout(defaultSettingsPanel);
         }
 

@@ -221,7 +221,7 @@ namespace NativeToolbar
             LoadInstance(instance, "Toolbar", string.Empty, ActiveTab?.Id);
             if (name == "toolbar")
             {
-                //instance.SetWidth(instance.Width);
+                instance.SetWidth(instance.Width);
             }
         }
 

@@ -117,7 +117,7 @@ namespace Toolbar.Tests
             using ShellHost shell = new ShellHost();
             Start(shell);
             Run(shell, "event AppManagerEventNode AppManagerEventNamespace 101 1 http://download.example/setup.exe");
-            OpenSettings(shell);
+            OpenSettings(shell, null);
             Assert.Matches("TextBlock #title \"Update\"[\\s\\S]*TextBlock #updateTitle \"A new version of the toolbar is available.\"", Run(shell, "tree flyout1"));
             Assert.Contains("tab 1: navigated to http://download.example/setup.exe", Run(shell, "click flyout1 downloadButton"));
 
@@ -178,7 +178,14 @@ namespace Toolbar.Tests
             shell.Host.Execute("wait 500");
         }
 
-        private static string OpenSettings(ShellHost shell) => Run(shell, "click toolbar settingsButton");
+        /// <summary>Opens the settings flyout, on the given tab (a component's Buttons and AutoFill tabs come before
+        /// Colour) or, with null, on the tab it opens with.</summary>
+        private static string OpenSettings(ShellHost shell, string tab = "Colour")
+        {
+            string printed = Run(shell, "click toolbar settingsButton");
+            string flyout = Regex.Match(printed, @"(flyout\d+): CreateInstance").Groups[1].Value;
+            return tab == null ? printed : printed + Run(shell, "select " + flyout + " verticalTabsListBox " + tab);
+        }
 
         /// <summary>Runs a typed command and lets the program finish what it started; returns what it printed.</summary>
         private static string Run(ShellHost shell, string command)

@@ -22,6 +22,10 @@ namespace System.Windows
         private static readonly UIElement[] NoChildren = new UIElement[0];
 
         private Size desiredSize;
+
+        // The sizes measured since the element last changed, with the desired size each gave: a parent that measures
+        // its children several times (as Grid does) does not measure unchanged subtrees again.
+        private readonly List<KeyValuePair<Size, Size>> measured = new List<KeyValuePair<Size, Size>>();
         private Size renderSize;
         private Size lastReportedSize;
 
@@ -183,7 +187,17 @@ namespace System.Windows
 
         internal override void OnStandInPropertyChanged(DependencyProperty dp, object oldValue, object newValue)
         {
+            // An inherited value (font, ...) changes for the whole subtree.
+            if (dp.Inherits)
+                this.ForgetMeasures();
             this.InvalidateMeasure();
+        }
+
+        private void ForgetMeasures()
+        {
+            this.measured.Clear();
+            foreach (UIElement child in this.StandInChildren)
+                child.ForgetMeasures();
         }
 
         // ---- layout ----
@@ -195,8 +209,19 @@ namespace System.Windows
                 this.desiredSize = new Size(0, 0);
                 return;
             }
+            foreach (KeyValuePair<Size, Size> known in this.measured)
+            {
+                if (known.Key.Width.Equals(availableSize.Width) && known.Key.Height.Equals(availableSize.Height))
+                {
+                    this.desiredSize = known.Value;
+                    return;
+                }
+            }
             Size size = this.MeasureCore(availableSize);
             this.desiredSize = new Size(Finite(size.Width), Finite(size.Height));
+            this.measured.Add(new KeyValuePair<Size, Size>(availableSize, this.desiredSize));
+            if (this.measured.Count > 4)
+                this.measured.RemoveAt(0);
         }
 
         public void Arrange(Rect finalRect)
@@ -234,6 +259,8 @@ namespace System.Windows
 
         public void InvalidateMeasure()
         {
+            for (UIElement e = this; e != null; e = e.StandInParent as UIElement)
+                e.measured.Clear();
             if (this.IsLive)
                 LayoutManager.Invalidate();
         }

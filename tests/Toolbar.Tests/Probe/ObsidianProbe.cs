@@ -50,8 +50,10 @@ namespace Toolbar.Tests
             }
             panel.Measure(new Size(width, 36));
             panel.Arrange(new Rect(0, 0, width, 36));
-            return panel.OverflowChildren.Count;
+            // With nothing to move the panel lists its More button there.
+            return panel.OverflowChildren.Count(c => c != panel.Overflow);
         });
+
 
         /// <summary>The AutoFill XML for the form fields given, from a new profile holding the values given (name, value, ...).</summary>
         public static string AutoFillXml(string formFields, string[] profile) => OnUi(() =>
