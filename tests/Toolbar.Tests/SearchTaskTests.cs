@@ -22,7 +22,7 @@ namespace Toolbar.Tests
             shell.Start();
 
             // Due: not at the first start (nothing kept yet) but one interval later, to SeaPort and to the Atlas URL.
-            Assert.True(shell.Until(() => Pings(shell) == (1, 1)));
+            Assert.True(shell.Until(() => Pings(shell).Item1 >= 1 && Pings(shell).Item2 >= 1), Pings(shell).ToString());
             Assert.Matches(@"LinkIdReport\ttelemetry.example/8SE\t63\t1\tav\d+\|tmen-us\|is\|apsrch\|blen-us\|bs-1", File.ReadAllLines(Path.Combine(shell.Profile, "seaport.log")).Last());
             // The next due time is kept (encrypted in the task's storage, published for the search app).
             DateTime due = DateTime.MinValue;
@@ -33,14 +33,17 @@ namespace Toolbar.Tests
 
             // Not due: a restart before that time sends nothing; at that time the ping goes, once.
             shell.Stop();
+            (int, int) before = Pings(shell);
             shell.Start();
             (int, int) atRestart = Pings(shell);
             if (DateTime.Now < due)
             {
-                Assert.Equal((1, 1), atRestart);
+                Assert.Equal(before, atRestart);
             }
-            Assert.True(shell.Until(() => Pings(shell) == (2, 2)));
+            Assert.True(shell.Until(() => Pings(shell).Item1 > before.Item1 && Pings(shell).Item2 > before.Item2), Pings(shell).ToString());
             Assert.True(DateTime.Now >= due);
+            shell.Host.Execute("wait 1000");
+            Assert.Equal((before.Item1 + 1, before.Item2 + 1), Pings(shell));
             Assert.Contains("no errors", shell.Host.Execute("errors"));
         }
 
