@@ -542,9 +542,15 @@ namespace Microsoft.Msn.Msntb
         {
             ListBoxItem item;
 
+            // A click on an empty list, or beside its rows, selects nothing.
+            if (this.WeatherLocation.VerticalTabsListBox.SelectedIndex < 0)
+            {
+                return;
+            }
+
             // itemIndex is -1 until a row has been selected, so the first row is assumed to hold
             // the tab stop.
-            if (itemIndex < 0)
+            if (itemIndex < 0 || itemIndex >= this.WeatherLocation.VerticalTabsListBox.Items.Count)
             {
                 item = this.WeatherLocation.VerticalTabsListBox.Items[0] as ListBoxItem;
                 item.IsTabStop = false;
@@ -565,7 +571,7 @@ namespace Microsoft.Msn.Msntb
 
         private void VerticalTabsListBox_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Enter)
+            if (e.Key == Key.Enter && this.WeatherLocation.VerticalTabsListBox.SelectedItem != null)
             {
                 Logging.Current.SeaportAppend("el", "asc", App.ResourceMgr, App.AppVersion);
                 string weatherId = (((this.WeatherLocation.VerticalTabsListBox.SelectedItem as ListBoxItem).Content) as SettingsFlyoutControlWeatherListBoxItem).WeatherCode;

@@ -200,7 +200,7 @@ namespace Microsoft.Msn.Msntb
                 {
                     string[] previousCode = locations[i].Split('@');
 
-                    if (weatherCode == previousCode[1])
+                    if (previousCode.Length > 1 && weatherCode == previousCode[1])
                     {
                         locationExists = true;
 
@@ -404,11 +404,8 @@ namespace Microsoft.Msn.Msntb
                 {
                     if (locationWeather.ErrorEncountered)
                     {
-                        // Deleting the cached data means the next GetCurrentWeatherData finds
-                        // nothing, so the refresh raised below shows the no-data view instead of
-                        // the previous place's weather.
-                        App.Storage.DeleteValue("Weather", "WeatherData", true);
-
+                        // The stored weather is kept, so the button and the flyout go on showing
+                        // it; the refresh task fetches the new place's weather when next due.
                         // Notify the channel that new weather data is available
                         ToolbarEvents.Instance.FireWeatherDataUpdated();
 

@@ -104,6 +104,16 @@ namespace System.Windows.Controls
             return finalSize;
         }
 
+        // What the tree shows of an image: the file name of its source.
+        internal override string StandInText
+        {
+            get
+            {
+                BitmapImage bitmap = this.Source as BitmapImage;
+                return bitmap == null || bitmap.UriSource == null ? null : IO.Path.GetFileName(bitmap.UriSource.OriginalString);
+            }
+        }
+
         private void SourceSettled()
         {
             BitmapSource bitmap = this.Source as BitmapSource;
