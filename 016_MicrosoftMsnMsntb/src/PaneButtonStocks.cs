@@ -151,6 +151,8 @@ namespace Microsoft.Msn.Msntb
             switch (stockAction)
             {
                 case ToolbarConstants.StockActions.Init:
+                case ToolbarConstants.StockActions.TickerShown:
+                case ToolbarConstants.StockActions.V8Companies:
                     int count = this.UpdateStockTickers();
                     // If only one stock, enable ticker and wait for next refresh.
                     if (count > 0)
@@ -176,6 +178,7 @@ namespace Microsoft.Msn.Msntb
                     break;
 
                 case ToolbarConstants.StockActions.Refresh:
+                case ToolbarConstants.StockActions.V8RemoveCompany:
                     count = this.UpdateStockTickers();
                     if (StockHelper.IsTickerEnabled())
                     {
@@ -194,6 +197,7 @@ namespace Microsoft.Msn.Msntb
                     break;
 
                 case ToolbarConstants.StockActions.Disable:
+                case ToolbarConstants.StockActions.TickerRemoved:
                     {
                         this.StopStockTickerTimer();
                         this.ChangeStockButtonView(false);
@@ -219,7 +223,7 @@ namespace Microsoft.Msn.Msntb
 
             foreach (string symbol in stockList)
             {
-                string stockValue = App.Storage.GetStringValue("Stocks\\\\Data", symbol, true);
+                string stockValue = App.Storage.GetStringValue("Stocks\\Data", symbol, true);
 
                 StockData newStockData = null;
                 if (stockValue != null)

@@ -286,7 +286,7 @@ namespace Microsoft.Msn.Msntb
                 // Malformed XML is only logged. Tickers stays empty, so the search shows "no
                 // results" rather than "service down".
                 Toolbar.Common.ToolbarControls.Tracing.Instance.LogTrace(
-                    Toolbar.Common.ToolbarControls.TracingLevel.TraceError,
+                    Toolbar.Common.ToolbarControls.Tracing.Trace.TraceError,
                     "SettingsFlyoutControlStocks",
                     string.Format(CultureInfo.InvariantCulture, "The exception details are {0}", e));
             }
@@ -532,13 +532,14 @@ namespace Microsoft.Msn.Msntb
                 resultItem.Symbol.Text = ticker.Symbol;
                 resultItem.StockValue.Text = StockHelper.RoundValue(ticker.Last);
 
-                // "unch" (in any case) is shown as it stands with no badge colour. Any other value
-                // is parsed with the invariant culture, and anything not above zero, including 0,
-                // gets the negative colour.
-                if (!string.Equals(ticker.Change, "unch", StringComparison.OrdinalIgnoreCase))
+                // "unch" (in any case) and any other text that is not a number are shown as they
+                // stand with no badge colour. A number is parsed with the invariant culture, and
+                // anything not above zero, including 0, gets the negative colour.
+                double changeValue;
+                if (!string.Equals(ticker.Change, "unch", StringComparison.OrdinalIgnoreCase)
+                    && double.TryParse(ticker.Change, NumberStyles.Float, CultureInfo.InvariantCulture, out changeValue))
                 {
                     resultItem.Change.Text = StockHelper.RoundValue(ticker.Change);
-                    double changeValue = double.Parse(ticker.Change, CultureInfo.InvariantCulture);
                     if (changeValue > 0)
                     {
                         resultItem.ChangeBadge.Fill = App.Resources["THEMEColorPositive"] as System.Windows.Media.Brush;
@@ -707,7 +708,7 @@ namespace Microsoft.Msn.Msntb
             catch (Exception ex)
             {
                 Toolbar.Common.ToolbarControls.Tracing.Instance.LogTrace(
-                    Toolbar.Common.ToolbarControls.TracingLevel.TraceError,
+                    Toolbar.Common.ToolbarControls.Tracing.Trace.TraceError,
                     "SettingFlyoutCOntrolStocks",
                     string.Format(CultureInfo.InvariantCulture, "Exception while removing searched item {0}", ex));
             }

@@ -646,6 +646,7 @@ namespace Microsoft.Msn.Msntb
                 footer.SettingsButtonClick -= new OptionsContainer.OptionsContainerControlClick(this.FooterSettingsButtonClick);
             }
 
+            WindowEvents.Instance.MouseWheel -= new WindowEvents.MouseWheelHandler(this.MouseWheelEventHandler);
             WindowEvents.Instance.WindowDeactivated -= new WindowEvents.WindowDeactivatedHandler(this.OnFlyoutWindowDeactivated);
 
             flyoutWindow.Collapse -= new ExpandableWindow.CollapseExpansion(this.CollapseExpansion);

@@ -99,7 +99,7 @@ namespace System.Windows.Xaml
             Assembly assembly = marker >= 0 ? Application.FindAssembly(file.Substring(0, marker).TrimStart('/')) : component.GetType().Assembly;
             XDocument doc;
             using (Stream s = info.Stream)
-                doc = XDocument.Load(s, LoadOptions.SetLineInfo);
+                doc = XDocument.Load(s, LoadOptions.SetLineInfo | LoadOptions.PreserveWhitespace);
             Context ctx = new Context(file, assembly, component);
             XElement root = doc.Root;
             Type rootType = ResolveType(root.Name, root, ctx);
@@ -473,6 +473,9 @@ namespace System.Windows.Xaml
                     XText text = node as XText;
                     if (text != null && !string.IsNullOrWhiteSpace(text.Value))
                         content.Add(Regex.Replace(text.Value, @"\s+", " ").Trim());
+                    // Whitespace between two inline elements of a TextBlock reads as one space.
+                    else if (text != null && obj.GetType().GetProperty("Inlines") != null && IsInline(node.PreviousNode) && IsInline(node.NextNode))
+                        content.Add(" ");
                     continue;
                 }
                 if (child.Name.LocalName.IndexOf('.') > 0)
@@ -520,6 +523,12 @@ namespace System.Windows.Xaml
             {
                 throw Error(ctx, el, "content of " + obj.GetType().Name + ": " + e.Message, e);
             }
+        }
+
+        private static bool IsInline(XNode node)
+        {
+            XElement element = node as XElement;
+            return element != null && element.Name.LocalName.IndexOf('.') < 0;
         }
 
         // <Owner.Property> children: set the property, or add to the collection it holds (or the attached one).
