@@ -63,8 +63,8 @@ namespace Microsoft.Msn.Msntb
                     Logging.Current.SeaportAppend("el", "rfc", App.ResourceMgr, App.AppVersion);
 
                     // Without a "State" entry, state keeps the enum default and the other entries
-                    // are not read. Enum.Parse ignores case but throws on an unknown name;
-                    // int.Parse throws on a non-numeric InitialTab.
+                    // are not read. Enum.Parse ignores case but throws on an unknown name; an empty
+                    // or non-numeric InitialTab (no account info from the client) gives tab 0.
                     if (buttonData.ButtonState.ContainsKey("State"))
                     {
                         state = (BRManagedExtension.ClientState)Enum.Parse(typeof(BRManagedExtension.ClientState), buttonData.ButtonState["State"], true);
@@ -74,7 +74,7 @@ namespace Microsoft.Msn.Msntb
                         if (buttonData.ButtonState.ContainsKey("Promotions"))
                             xmlPromotions = buttonData.ButtonState["Promotions"];
                         if (buttonData.ButtonState.ContainsKey("InitialTab"))
-                            initialTab = int.Parse(buttonData.ButtonState["InitialTab"], CultureInfo.InvariantCulture);
+                            int.TryParse(buttonData.ButtonState["InitialTab"], NumberStyles.Integer, CultureInfo.InvariantCulture, out initialTab);
                         if (buttonData.ButtonState.ContainsKey("Alerts"))
                             xmlAlerts = buttonData.ButtonState["Alerts"];
                     }
@@ -334,14 +334,14 @@ namespace Microsoft.Msn.Msntb
         #endregion
 
         /// <summary>
-        /// Only NotSignedUp and Active get content. Any other state leaves the content area empty,
-        /// but the loading animation is still stopped.
+        /// Active members get the account and promotions tabs. Every other state the flyout opens
+        /// in (not signed up, suspended) gets the value proposition.
         /// </summary>
         private void PopulateContent()
         {
             switch (state)
             {
-                case BRManagedExtension.ClientState.NotSignedUp:
+                default:
                     InitValuePropContent();
                     break;
                 case BRManagedExtension.ClientState.Active:

@@ -11,6 +11,7 @@ namespace NativeToolbar
     public sealed partial class ToolbarHost
     {
         private WindowsLiveExtension windowsLive;
+        private RewardsClient rewardsClient;
 
         /// <summary>The Windows Live extension; one for the machine, shared by every instance.</summary>
         public WindowsLiveExtension WindowsLive => windowsLive ?? (windowsLive = new WindowsLiveExtension(this));
@@ -23,11 +24,14 @@ namespace NativeToolbar
                 case "wlextension":
                     return WindowsLive;
                 case "searchappextension":
-                    return RewardsClient.Load(this);
+                    return rewardsClient ?? (rewardsClient = RewardsClient.Load(this));
                 default:
                     return null;
             }
         }
+
+        /// <summary>The typed command rewards: the rewards client reads its server's state again.</summary>
+        private string SyncRewards() => rewardsClient == null ? "no rewards client" : rewardsClient.Sync();
 
         /// <summary>A new private browser window (IE's InPrivate): a new tab in private mode, which becomes the active one.</summary>
         public void OpenPrivateTab()

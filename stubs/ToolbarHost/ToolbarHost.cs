@@ -357,6 +357,9 @@ namespace NativeToolbar
                 case "wl" when n >= 2:
                     WindowsLive.Command(words);
                     break;
+                case "rewards" when n == 1:
+                    Print(SyncRewards());
+                    break;
                 case "listen" when n == 4:
                     string heard = words[1] + " " + words[2] + " " + words[3];
                     Events.Listen(words[1], words[2], int.Parse(words[3], CultureInfo.InvariantCulture), args => Print("heard " + heard + ": " + string.Join(", ", args)));
@@ -378,7 +381,7 @@ namespace NativeToolbar
                     Quit = true;
                     break;
                 default:
-                    Print("unknown command: " + line + " (instances, tree, click, hover, type, key, select, call, tab, navigate, event, listen, wl, wait, errors, quit)");
+                    Print("unknown command: " + line + " (instances, tree, click, hover, type, key, select, call, tab, navigate, event, listen, wl, rewards, wait, errors, quit)");
                     break;
             }
         }

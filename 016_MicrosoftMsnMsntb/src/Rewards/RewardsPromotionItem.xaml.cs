@@ -84,9 +84,9 @@ namespace Microsoft.Msn.Msntb.Rewards
 
                 foreach (RewardsPromotionMessage msg in this.Messages)
                 {
-                    // The first message with this id wins. The match is case-sensitive against
-                    // MessageID, which the message stores lower-cased.
-                    if (this.activeMessageID == msg.MessageID && this.activeMessage == null)
+                    // The first message with this id wins. The match ignores case, since the
+                    // message stores its MessageID lower-cased.
+                    if (string.Equals(this.activeMessageID, msg.MessageID, StringComparison.OrdinalIgnoreCase) && this.activeMessage == null)
                     {
                         this.activeMessage = msg;
                     }
