@@ -48,6 +48,7 @@ namespace Toolbar.Tests
             Assert.Contains("TextBlock #txtMyAccount \"My account\" hidden", tree);
             Assert.Contains("tab 1: navigated to http://rewards.portal.example/signup", shell.Host.Execute("click flyout1 btnSignUp"));
             Assert.True(shell.Until(() => shell.Output.Contains("flyout1: unloaded")));
+            shell.Host.Execute("wait 1000");
 
             // Suspended after the first-run invitation, the flyout invites again and tells the client it was shown.
             shell.WebFile("http://rewards.example/client.xml", "<RewardsClient State=\"10\" Tickets=\"-1\" />");
