@@ -1547,10 +1547,11 @@ namespace Microsoft.Msn.Msntb.Tasks
                 }
 
                 ContentRefreshTask.LogInfo("Breaking news: category = " + category + "; feed = " + articleData.Name + "; available = " + isBreakingNewsAvailable.ToString());
-                // The gleam flag is written for both outcomes, and the update event is then fired
-                // so the button can change how it is shown.
-                App.Storage.SetBooleanValue(ObsidianUtils.BreakingNewsGleam, category, isBreakingNewsAvailable, false);
-                ToolbarEvents.Instance.FireBreakingNewsUpdate(category);
+                // The gleam flag is written for both outcomes under the channel's button id, and the
+                // update event is then fired with that id so the button can change how it is shown.
+                string buttonId = SettingsConfig.Instance.MsnChannels[category].Id;
+                App.Storage.SetBooleanValue(ObsidianUtils.BreakingNewsGleam, buttonId, isBreakingNewsAvailable, false);
+                ToolbarEvents.Instance.FireBreakingNewsUpdate(buttonId);
             }
             catch (Exception ex)
             {
@@ -2355,7 +2356,7 @@ namespace Microsoft.Msn.Msntb.Tasks
                         this.SetNewButtonGleamRegKey(categoryName);
 
                         // Fire an event to the object whose method needs to be called when the feed is arrived.
-                        ToolbarEvents.Instance.FireFlyoutContentDownloaded(categoryName + "|" + contRefrDownloadRequest.ArticleData.Name);
+                        ToolbarEvents.Instance.FireFlyoutContentDownloaded(categoryName + "|" + contRefrDownloadRequest.ArticleData.Id);
 
                         // If this feed is a breaking news feed
                         // Update the substate array to mark this category as breaking news

@@ -1,5 +1,6 @@
 namespace Microsoft.Msn.Msntb
 {
+    using System.Collections.Generic;
     using System.Windows.Controls;
     using System.Windows.Media.Imaging;
     using Microsoft.Msn.Toolbar.Common.FlyoutControl;
@@ -7,7 +8,7 @@ namespace Microsoft.Msn.Msntb
     public partial class ChannelFlyout
     {
         /// <summary>
-        /// Shows the selected photos tab: one photo set per item, with the item's images. Like the
+        /// Shows the selected photos tab: one photo set per item that has images. Like the
         /// other layouts, an empty result is neither shown nor cached.
         /// </summary>
         private void SetPhotosFeeds(int selectedIndex)
@@ -22,17 +23,27 @@ namespace Microsoft.Msn.Msntb
                 {
                     StandardFlyoutPhotoItem photoItem = new StandardFlyoutPhotoItem();
                     photoItem.Title = item.Title;
-                    foreach (string imageLocation in item.Images)
+
+                    // A downloaded feed gives each item one image location, a photo list gives
+                    // its images.
+                    List<string> imageLocations = item.Images.Count > 0 ? item.Images : new List<string> { item.ImageLocation };
+                    int photos = 0;
+                    foreach (string imageLocation in imageLocations)
                     {
                         BitmapImage image = GetItemImage(imageLocation);
                         if (image != null)
                         {
                             photoItem.AddPhoto(new StandardFlyoutImage { ImageSource = image, ImageCaption = item.Title });
-                            hasPhotos = true;
+                            photos++;
                         }
                     }
 
-                    photoContent.AddPhotoItem(photoItem);
+                    // Items without a photo are left out.
+                    if (photos > 0)
+                    {
+                        photoContent.AddPhotoItem(photoItem);
+                        hasPhotos = true;
+                    }
                 }
             }
 

@@ -417,7 +417,7 @@ namespace Microsoft.Msn.Msntb
             else
             {
                 StandardButtonFeedData staticButtonFeedData = FeedUtility.BuildStaticCategoryDataForButton(this.buttonCategory);
-                feedData = staticButtonFeedData.Feeds;
+                feedData = staticButtonFeedData.Feeds ?? new List<Feed>();
             }
 
             // Populate
@@ -458,11 +458,11 @@ namespace Microsoft.Msn.Msntb
         private void SetBreakingNews(Feed feed)
         {
             // If breaking news.
-            if (App.Storage.GetBooleanValue("BreakingNewsEnabled", this.buttonCategory, true).GetValueOrDefault(true)
+            if (App.Storage.GetBooleanValue("BreakingNewsEnabled", this.buttonConfig.Id, true).GetValueOrDefault(true)
                 && (feed != null)
                 && feed.IsBreakingNewsFeed)
             {
-                // This is reached only when the per-category BreakingNewsEnabled setting is on,
+                // This is reached only when the button's BreakingNewsEnabled setting is on,
                 // and a missing setting counts as on. The feed's items are replaced with freshly
                 // built ones, or kept as they were when none come back.
                 using (Tracing.Instance.BeginTrace("TracePerformance", "ChannelFlyout.xaml.cs", Utilities.FormatTraceMessage(this.buttonCategory, feed.Name, "Loading data for flyout on tab change.")))
@@ -975,7 +975,7 @@ namespace Microsoft.Msn.Msntb
             }
 
             // The link host is logged whether or not a program was launched.
-            if (item.Link != null)
+            if (item != null && item.Link != null)
             {
                 // For diagnostics reporting of user interaction in gadget
                 Logging.Current.SeaportAppend("ar", item.Link.Host, App.ResourceMgr, App.AppVersion);

@@ -317,6 +317,8 @@ namespace Microsoft.Msn.Msntb
                             standardButtonFeedData.Feeds[i].Items.Add(itm);
                         }
 
+                        standardButtonFeedData.Feeds[i].Items.Sort();
+
                         // UpdateFeedInfo rewrites every feed in the list from config on each pass;
                         // repeating it gives the same values.
                         UpdateFeedInfo(buttonFeeds, buttonCategory);
