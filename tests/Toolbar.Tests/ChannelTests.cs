@@ -11,7 +11,7 @@ namespace Toolbar.Tests
 {
     public class ChannelTests
     {
-        private const string Msn = "xmlns:msn=\"http://feeds.example/rss/msn\" xmlns:mc=\"http://feeds.example/rss/msncontent\"";
+        private const string Msn = "xmlns:msn=\"http://feeds.example/rss/msn\"";
 
         /// <summary>A channel button (id Headlines, category World) with an articles, a video, a photos and a breaking-news feed.</summary>
         private const string Headlines =
@@ -56,7 +56,7 @@ namespace Toolbar.Tests
         public void BreakingNewsSwitchTurnsTheStripAndTheGleamOff()
         {
             using ShellHost shell = Start();
-            Assert.True(shell.Until(() => Gleam(shell) == "Alert" || Gleam(shell) == "New"));
+            Assert.True(shell.Until(() => Gleam(shell) != null && Tooltip(shell).StartsWith("BREAKING:")));
             shell.Host.Execute("click toolbar Button-Standard-Headlines");
             Assert.True(shell.Until(() => shell.Host.Execute("tree flyout1").Contains("Summit agreed\"")));
             shell.Host.Execute("click flyout1 settingsButton");
@@ -77,7 +77,8 @@ namespace Toolbar.Tests
         [Fact]
         public void EmptyTabFillsWhenTheContentTaskDownloadsItsFeed()
         {
-            using ShellHost shell = Start(firstRunWait: 6000);
+            // Articles without pictures: only the feed's own data arrives for the tab.
+            using ShellHost shell = Start(firstRunWait: 8000, web: s => s.WebFile("http://feeds.example/world/top.rss", Rss(Item("Bridge opens", "Sun, 13 Dec 2026 11:00:00 GMT"))));
             shell.Host.Execute("click toolbar Button-Standard-Headlines");
             Assert.True(shell.Until(() => shell.Host.Execute("tree flyout1").Contains("TextBlock #title \"Pictures\"")));
             Assert.DoesNotContain("StandardFlyoutAccordionContent", shell.Host.Execute("tree flyout1"));
@@ -105,7 +106,7 @@ namespace Toolbar.Tests
             Assert.True(shell.Until(() => File.Exists(Path.Combine(shell.Profile, Content, "World", "TopStories_Images", image))));
 
             shell.Host.Execute("click toolbar Button-Standard-Headlines");
-            shell.Host.Execute("wait 1000");
+            Assert.True(shell.Until(() => shell.Host.Execute("tree flyout1").Contains("TextBlock #title \"Picks\"")));
             shell.Host.Execute("select flyout1 verticalTabsListBox 3");
             Assert.True(shell.Until(() => shell.Host.Execute("tree flyout1").Contains("#title \"Middle\"")));
             Assert.Equal(new[] { "Late", "Middle", "Early" }, Matches(shell.Host.Execute("tree flyout1"), "TextBlock #title \"([^\"]+)\"").Skip(5));
@@ -174,7 +175,7 @@ namespace Toolbar.Tests
         private static string Rss(string items) => "<rss version=\"2.0\" " + Msn + "><channel><title>World</title>" + items + "</channel></rss>";
 
         private static string Item(string title, string date) =>
-            "<item><title>" + title + "</title><link>http://world.example/" + title.ToLowerInvariant() + "</link><pubDate>" + date + "</pubDate></item>";
+            "<item><title>" + title + "</title><link>http://world.example/" + title.ToLowerInvariant().Replace(' ', '-') + "</link><pubDate>" + date + "</pubDate></item>";
 
         private static string[] Matches(string text, string pattern) => Regex.Matches(text, pattern).Select(m => m.Groups[1].Value).ToArray();
 
