@@ -123,7 +123,7 @@ namespace Toolbar.Tests
                 s.WebFile("http://feeds.example/world/top.rss", Rss("<ttl>20</ttl>" + Item("Bridge opens", "Sun, 13 Dec 2026 11:00:00 GMT")));
                 s.WebFile("http://feeds.example/world/brief.rss", Rss("<ttl>1</ttl>" + Item("Brief", "Sun, 13 Dec 2026 11:00:00 GMT")));
             });
-            Assert.True(shell.Until(() => Schedule(shell).Contains("<World_Gone>") && Schedule(shell).Contains("<World_Brief>")));
+            Assert.True(shell.Until(() => new[] { "World_Top", "World_Brief", "World_Clips", "World_Gone" }.All(feed => Due(shell, feed) - start > TimeSpan.FromMinutes(1))));
 
             // The feed's ttl (minutes); one below MinTtl waits MinTtl; none gives the setting's Ttl (30 min).
             Assert.InRange(Due(shell, "World_Top") - start, TimeSpan.FromMinutes(19.9), TimeSpan.FromMinutes(21.5));

@@ -14,10 +14,10 @@ namespace Toolbar.Tests
         public void DailyPingsAreSentWhenDueOnceAndTheNextTimeIsKeptOverARestart()
         {
             using ShellHost shell = SecurityCenterTests.Installed();
-            // The instance config (downloaded from the web folder) shortens both report intervals to 5 s.
+            // The instance config (downloaded from the web folder) shortens both report intervals to 10 s.
             shell.ProfileFile("usersysinfo.xml", "<UserSysInfo><Value Name=\"InstanceXML\" Type=\"string\">http://config.example/instance.xml</Value></UserSysInfo>");
             shell.WebFile("http://config.example/instance.xml", "<AppSettings><LMBDSettings Locale=\"*\"><SettingOverrides>" +
-                "<SeaPortLoggingSettings dailyReportInterval=\"5000\" /><AtlasPingSettings dailyReportInterval=\"5000\" />" +
+                "<SeaPortLoggingSettings dailyReportInterval=\"10000\" /><AtlasPingSettings dailyReportInterval=\"10000\" />" +
                 "</SettingOverrides></LMBDSettings></AppSettings>");
             shell.Start();
 

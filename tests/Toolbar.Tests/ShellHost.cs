@@ -60,11 +60,24 @@ namespace Toolbar.Tests
         /// <summary>Lets the program run until done() or 30 s have passed; returns done().</summary>
         public bool Until(Func<bool> done)
         {
-            for (int waited = 0; !done() && waited < 30000; waited += 100)
+            for (int waited = 0; !Try(done) && waited < 30000; waited += 100)
             {
                 Host.Execute("wait 100");
             }
-            return done();
+            return Try(done);
+        }
+
+        /// <summary>A file the program is writing at that moment, or a value not written yet, reads as not done yet.</summary>
+        private static bool Try(Func<bool> done)
+        {
+            try
+            {
+                return done();
+            }
+            catch (Exception e) when (e is IOException || e is FormatException)
+            {
+                return false;
+            }
         }
 
         public string ProfileFile(string path) => File.ReadAllText(Path.Combine(Profile, path));
@@ -123,7 +136,7 @@ namespace Toolbar.Tests
             {
                 Directory.Delete(root, true);
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is FormatException)
             {
             }
         }
