@@ -404,8 +404,11 @@ namespace Microsoft.Msn.Msntb
                 {
                     if (locationWeather.ErrorEncountered)
                     {
-                        // The stored weather is kept, so the button and the flyout go on showing
-                        // it; the refresh task fetches the new place's weather when next due.
+                        // Deleting the cached data means the next GetCurrentWeatherData finds
+                        // nothing, so the refresh raised below shows the no-data view instead of
+                        // the previous place's weather.
+                        App.Storage.DeleteValue("Weather", "WeatherData", true);
+
                         // Notify the channel that new weather data is available
                         ToolbarEvents.Instance.FireWeatherDataUpdated();
 

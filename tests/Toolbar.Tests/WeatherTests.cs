@@ -97,6 +97,28 @@ namespace Toolbar.Tests
         }
 
         [Fact]
+        public void PickingAPlaceWhoseWeatherFailsShowsNoWeatherInsteadOfThePreviousPlace()
+        {
+            using ShellHost shell = Prepare();
+            Web(shell, "find.aspx_weasearchstr=Lyon&culture=en-US",
+                "<weatherdata><weather weatherlocationcode=\"wc:FRXX0055\" weatherlocationname=\"Lyon, France\" degreetype=\"C\"><current temperature=\"18\" skycode=\"30\" /></weather></weatherdata>");
+            shell.Start();
+            Assert.True(shell.Until(() => Button(shell) == "68°F"));
+            shell.Host.Execute("click toolbar Button-Standard-Weather");
+            Assert.True(shell.Until(() => shell.Host.Execute("tree flyout1").Contains("#TemperatureCurrent \"68°F\"")));
+            shell.Host.Execute("click flyout1 settingsButton");
+            shell.Host.Execute("type flyout1 CityZip Lyon");
+            shell.Host.Execute("click flyout1 SearchButton");
+            Assert.True(shell.Until(() => Rows(shell).Length == 1));
+
+            shell.Host.Execute("click flyout1 WeatherLocation/Location");
+            Assert.True(shell.Until(() => Button(shell) == "Weather"));
+            Assert.Contains("TextBlock #NoWeather \"The weather service is not available.\"", shell.Host.Execute("tree flyout1"));
+            Assert.EndsWith("wc:FRXX0055", Stored(shell, "Code"));
+            Assert.Null(Stored(shell, "WeatherData"));
+        }
+
+        [Fact]
         public void RefreshTaskRetriesAFailedDownloadAfterItsFailureInterval()
         {
             using ShellHost shell = Prepare(withData: false);
