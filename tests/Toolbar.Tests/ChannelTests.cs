@@ -53,6 +53,18 @@ namespace Toolbar.Tests
         }
 
         [Fact]
+        public void JewelMenuShowsTheFeedsOfItsOwnCategory()
+        {
+            using ShellHost shell = Start(jewel: "<Jewel NoFlyout=\"false\" Category=\"Portal\" FlyoutHeader=\"Portal\" ContentType=\"ArticleData\">" +
+                "<ArticleData Id=\"Lead\" Name=\"Lead\" Url=\"http://feeds.example/world/top.rss\" /></Jewel>");
+            Assert.True(shell.Until(() => File.Exists(Path.Combine(shell.Profile, Content, "Portal/Lead.xml"))));
+            shell.Host.Execute("click toolbar gridJewel/button");
+            Assert.True(shell.Until(() => shell.Host.Execute("tree flyout1").Contains("#title \"Bridge opens\"")));
+            Assert.Equal(new[] { "Portal", "Lead" }, Matches(shell.Host.Execute("tree flyout1"), "TextBlock #title \"([^\"]+)\"").Take(2));
+            Assert.Contains("no errors", shell.Host.Execute("errors"));
+        }
+
+        [Fact]
         public void BreakingNewsSwitchTurnsTheStripAndTheGleamOff()
         {
             using ShellHost shell = Start();
@@ -145,12 +157,12 @@ namespace Toolbar.Tests
         }
 
         /// <summary>Starts the program with the Headlines button and its feeds in the web folder (the task's first run after firstRunWait ms).</summary>
-        private static ShellHost Start(int firstRunWait = 500, string extraFeeds = "", Action<ShellHost> web = null)
+        private static ShellHost Start(int firstRunWait = 500, string extraFeeds = "", Action<ShellHost> web = null, string jewel = "")
         {
             ShellHost shell = new ShellHost();
             shell.ProfileFile("usersysinfo.xml", "<UserSysInfo><Value Name=\"InstanceXML\" Type=\"string\">http://config.example/instance.xml</Value></UserSysInfo>");
             shell.WebFile("http://config.example/instance.xml", "<AppSettings><LMBDSettings Locale=\"*\"><SettingOverrides><Buttons>" + string.Format(Headlines, extraFeeds) +
-                "</Buttons><ContentRefreshSettings FirstRunWaitTime=\"" + firstRunWait + "\" SubsequentRunWaitTime=\"500\" MinimumRefreshInterval=\"1000\" /></SettingOverrides></LMBDSettings></AppSettings>");
+                "</Buttons>" + jewel + "<ContentRefreshSettings FirstRunWaitTime=\"" + firstRunWait + "\" SubsequentRunWaitTime=\"500\" MinimumRefreshInterval=\"1000\" /></SettingOverrides></LMBDSettings></AppSettings>");
             shell.WebFile("http://feeds.example/world/top.rss", Rss(
                 "<item><title>Harbour reopens</title><link>http://world.example/harbour</link><description>&lt;p&gt;Ships &lt;b&gt;return&lt;/b&gt; &amp;amp; trade&lt;/p&gt;</description>" +
                 "<pubDate>Sun, 13 Dec 2026 09:00:00 GMT</pubDate><enclosure url=\"http://img.example/harbour.jpg\" /></item>" +

@@ -176,6 +176,7 @@ namespace Microsoft.Msn.Msntb.Config
                 }
 
                 this.JewelSettingsConfig.Update(element);
+                this.AddChannel(this.JewelSettingsConfig, element);
             }
 
             element = settings.Element("WeatherSettings");
@@ -260,8 +261,15 @@ namespace Microsoft.Msn.Msntb.Config
             }
 
             button.Update(element);
+            this.AddChannel(button as MsnChannelConfig, element);
+        }
 
-            MsnChannelConfig channel = button as MsnChannelConfig;
+        /// <summary>
+        /// Registers a channel (a button's or the jewel's) under its category; its ArticleData
+        /// children replace the feeds of that category.
+        /// </summary>
+        private void AddChannel(MsnChannelConfig channel, XElement element)
+        {
             if (channel != null && !string.IsNullOrEmpty(channel.Category))
             {
                 this.MsnChannels[channel.Category] = channel;
