@@ -523,6 +523,15 @@ namespace Microsoft.Msn.Msntb
             ToolbarEvents.Instance.OpenFlyoutFromOverflow += OpenFlyoutFromOverflow;
             ToolbarEvents.Instance.ChildOtherFlyoutClosed += NonChannelFlyoutClosed;
             ToolbarEvents.Instance.ChildChannelFlyoutClosed += ChildChannelFlyoutClosed;
+            ToolbarEvents.Instance.SendExeLaunchPing += SendExeLaunchPing;
+        }
+
+        /// <summary>
+        /// Sends the usage ping of a launched program (a GET whose response is not read).
+        /// </summary>
+        private static void SendExeLaunchPing(string url)
+        {
+            DownloadManager.Instance.DownloadContentOnDemand(new DownloadRequest(new Uri(url), DownloadType.Ordinary, delegate { }, App.Dispatcher, (EtwTrace)null));
         }
 
         private void RootVisual_Loaded(object sender, RoutedEventArgs e)

@@ -96,6 +96,8 @@ namespace Microsoft.Msn.Msntb
 
         public event Action ChannelFlyoutClosed;
 
+        public event Action<string> SendExeLaunchPing;
+
         /// <summary>
         /// Joins this instance to the component's events. data is the creating control's data;
         /// the events do not depend on it.
@@ -195,6 +197,9 @@ namespace Microsoft.Msn.Msntb
                     break;
                 case EventId.ChannelFlyoutClosed:
                     Raise(this.ChannelFlyoutClosed);
+                    break;
+                case EventId.SendExeLaunchPing:
+                    Raise(this.SendExeLaunchPing, data);
                     break;
             }
         }

@@ -1,6 +1,9 @@
 // Tests of the main component (ObsidianApp with its Windows Live and rewards extensions) through the program as the
 // host starts it, and of its rules (button order and overflow, drop position, AutoFill fields, contact cache string).
+using System;
+using System.Collections.Concurrent;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.Msn.Msntb;
 using Xunit;
@@ -183,7 +186,9 @@ namespace Toolbar.Tests
         public void JewelAndNoFlyoutButtonLaunchOrNavigateAndSignInAssistantFlyoutLinks()
         {
             using ShellHost shell = Start("<Value Name=\"SigninAssistantInstallStatus\" Type=\"double\">0</Value>");
+            WebRequest.RegisterPrefix("http://ping.portal.example/", new PingRecorder());
             Assert.Contains("launch the program named in HKLM\\Software\\Games\\Launcher", shell.Host.Execute("click toolbar Button-Standard-Games"));
+            Assert.True(shell.Until(() => PingRecorder.Requests.Contains(new Uri("http://ping.portal.example/games"))));
             Assert.Contains("tab 1: navigated to http://portal.example/", shell.Host.Execute("click toolbar gridJewel/button"));
 
             // Without the sign-in assistant, signing in shows how to get it.
@@ -283,5 +288,17 @@ namespace Toolbar.Tests
 
         private static object Probe(ShellHost shell, string method, params object[] args) =>
             shell.Host.Instance("toolbar").GetType("Toolbar.Tests", "Toolbar.Tests.ObsidianProbe").GetMethod(method).Invoke(null, args);
+
+        /// <summary>Notes the requests to the ping host; the host's web folder answers them.</summary>
+        private sealed class PingRecorder : IWebRequestCreate
+        {
+            internal static readonly ConcurrentQueue<Uri> Requests = new ConcurrentQueue<Uri>();
+
+            public WebRequest Create(Uri uri)
+            {
+                Requests.Enqueue(uri);
+                return new NativeToolbar.WebStandIn().Create(uri);
+            }
+        }
     }
 }
