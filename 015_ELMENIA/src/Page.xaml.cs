@@ -550,6 +550,22 @@ namespace ELMENIA
                     }
                 }
             }
+            else
+            {
+                // After a delete, a section's entries bind to its first controls again, so the
+                // controls past its entries are hidden and unselected first. For example, with
+                // maxItems 2 and one entry left, the section's second control is hidden.
+                int first = 0;
+                foreach (Section section in sectionPositions)
+                {
+                    for (int i = first + section.ItemCount; i < first + section.maxItems; i++)
+                    {
+                        VisualStateManager.GoToState(items[i], "Unselected", false);
+                        items[i].Visibility = Visibility.Collapsed;
+                    }
+                    first += section.maxItems;
+                }
+            }
 
             if (string.IsNullOrEmpty(App.XmlData))
             {

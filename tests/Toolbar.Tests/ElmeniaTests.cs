@@ -38,7 +38,9 @@ namespace Toolbar.Tests
         {
             Start();
             Run("page LoadConfig 96 " + Config + " SearchBox false Down en-US");
-            Assert.Matches(@"elmenia: SetHeight\(\d+\)", Run("page Load " + Data + " cn yes"));
+            // Each shown section is 186 high (its 19-px header, the 20-px margin and the 147-px image grid that every
+            // section has), and 17 px are added: four sections give 761.
+            Assert.Contains("elmenia: SetHeight(761)", Run("page Load " + Data + " cn yes"));
             string tree = Run("tree elmenia");
             Assert.Equal(new[] { "Best match", "Search history", "Search suggestions", "Answer" }, Titles(tree, hidden: false));
             Assert.Equal(new[] { "CN", "N.com-", "cn", "n Breaking news" }, Shown(tree, "TextBlock \"").Take(4).Select(Text));
@@ -59,11 +61,17 @@ namespace Toolbar.Tests
             string deleted = Run("page KeyPress DELETE");
             Assert.Contains("elmenia: DeleteItem(\"SearchHistory\", \"\", \"cn railroads\")", deleted);
             Assert.Contains("elmenia: ItemSelected(\"SearchHistory\", \"\", \"cnd to euro\", 1)", deleted);
+            // An appended load rebinds the one search-history entry left to the section's first row; the second row,
+            // which showed it selected, is hidden.
+            Run("page Load \"<SCDropData><Items><Item type='SearchSuggestion'><Title hl='0'>sea shells</Title></Item></Items></SCDropData>\" sea no");
+            string tree = Run("tree elmenia");
+            Assert.Equal(new[] { "CNN", ".com-", "cnn", " Breaking news", "cnd", " to euro", "cnn", " news", "sea", " shells", "CN" }, Shown(tree, "TextBlock \"").Select(Text));
+            Assert.Empty(Shown(tree, "Border #bdrSelected"));
             deleted = Run("page KeyPress DELETE");
             Assert.Contains("elmenia: DeleteItem(\"SearchHistory\", \"\", \"cnd to euro\")", deleted);
-            Assert.Matches(@"elmenia: SetHeight\(\d+\)", deleted);
+            Assert.Contains("elmenia: SetHeight(575)", deleted);
             Assert.Equal(new[] { "Best match", "Search suggestions", "Answer" }, Titles(Run("tree elmenia"), hidden: false));
-            Assert.Contains("elmenia: ItemSelected(\"Answer\", \"\", \"CN\", 2)", Run("page KeyPress DOWN"));
+            Assert.Contains("elmenia: ItemSelected(\"SearchSuggestion\", \"\", \"sea shells\", 2)", Run("page KeyPress DOWN"));
         }
 
         [Fact]
@@ -117,7 +125,7 @@ namespace Toolbar.Tests
             Assert.Matches("elmenia: script error: .*404", started.ToString());
             Assert.Contains("elmenia: thePage registered", started.ToString());
             Run("page LoadConfig 96 " + Config + " SearchBox false Down en-US");
-            Assert.Matches(@"elmenia: SetHeight\(\d+\)", Run("page Load " + Data + " cn yes"));
+            Assert.Contains("elmenia: SetHeight(761)", Run("page Load " + Data + " cn yes"));
             Assert.Contains("elmenia: ItemSelected(\"BestMatch\"", Run("page KeyPress DOWN"));
         }
 
