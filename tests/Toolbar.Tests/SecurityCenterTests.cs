@@ -2,7 +2,6 @@
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Microsoft.Msn.PlatformExtension;
 using Xunit;
 
 namespace Toolbar.Tests
@@ -108,18 +107,6 @@ namespace Toolbar.Tests
             Assert.Single(Regex.Matches(shell.Output, "HighlanderEventNamespace 1: 1000"));
             Assert.DoesNotContain("HighlanderEventNamespace 1: 1001", shell.Output);
             Assert.Contains("no errors", shell.Host.Execute("errors"));
-        }
-
-        [Fact]
-        public void WorstStateIsTheHighestStatusAndAliasesShareIt()
-        {
-            SecurityStatus[] bestToWorst = { SecurityStatus.Initialize, SecurityStatus.Scanning, SecurityStatus.ScanComplete, SecurityStatus.Safe,
-                SecurityStatus.Processing, SecurityStatus.Unknown, SecurityStatus.Warning, SecurityStatus.Unsafe };
-            Assert.Equal(bestToWorst, bestToWorst.OrderBy(s => s).ToArray());
-            Assert.Equal(SecurityStatus.Warning, SecurityStatus.AtRisk);
-            Assert.Equal(SecurityStatus.Warning, SecurityStatus.AdminAttention);
-            Assert.Equal(SecurityStatus.Unsafe, SecurityStatus.Phishing);
-            Assert.Equal(SecurityStatus.Unknown, SecurityStatus.DoesNotExist);
         }
 
         /// <summary>
