@@ -264,10 +264,11 @@ namespace Microsoft.Msn.Msntb
 
             // A button that is not among the enabled ones keeps enabledIndex as is. Moving right
             // past its own slot drops the index by one. For example, moving from 1 to indicator 4
-            // yields 3.
+            // yields 3. A band button dropped in the overflow keeps the index: the first overflow
+            // button takes its slot on the band, so the drop lands where the overflow shows it.
             if (NOPOS != currentIndex)
             {
-                if (enabledIndex > currentIndex)
+                if (enabledIndex > currentIndex && (!buttonInOverflow || currentIndex >= enabledButtons.Count - this.Chanpan.VisibleChildrenCount))
                 {   // The indicated position may actually be off-by-one because the item being dragged is being removed
                     // from the list.  Adjust if needed.
                     enabledIndex--;

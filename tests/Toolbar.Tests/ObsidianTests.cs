@@ -40,9 +40,10 @@ namespace Toolbar.Tests
         {
             using ShellHost shell = Start();
             Assert.Contains("True", shell.Host.Execute("call toolbar DragDropBridge DragEnter Games"));
-            shell.Host.Execute("call toolbar DragDropBridge DragOver 10 10");
-            shell.Host.Execute("call toolbar DragDropBridge Drop Games 10 10");
-            string[] moved = new[] { "Games" }.Concat(SettingsOrder.Where(t => t != "Games")).ToArray();
+            // 170 is between Weather and Mail.
+            shell.Host.Execute("call toolbar DragDropBridge DragOver 170 10");
+            shell.Host.Execute("call toolbar DragDropBridge Drop Games 170 10");
+            string[] moved = { "News", "Weather", "Games", "Mail", "Messenger", "IM", "E-mail", "AutoFill", "Private", "Stocks" };
             Assert.True(shell.Until(() => Titles(shell.Host.Execute("tree toolbar")).SequenceEqual(moved)));
 
             shell.Stop();
@@ -217,6 +218,17 @@ namespace Toolbar.Tests
             Assert.Matches("Stocks\\W+Rewards\\W+Entertainment", shell.ProfileFile("IsolatedStorage/Obsidian/VersionIndependent/ButtonOverride/Order"));
             Assert.Equal(SettingsOrder, Titles(shell.Host.Execute("tree toolbar")));
             Assert.Contains("no errors", shell.Host.Execute("errors"));
+        }
+
+        [Fact]
+        public void BandButtonDroppedAtTheTopOfMoreComesFirstUnderIt()
+        {
+            using ShellHost shell = Start("<Value Name=\"ToolbarWidth\" Type=\"double\">600</Value>");
+            // Hovering after the last button on the band opens the More flyout.
+            shell.Host.Execute("call toolbar DragDropBridge DragOver 500 10");
+            Assert.True(shell.Until(() => Titles(shell.Host.Execute("tree flyout1")).Length == 4));
+            shell.Host.Execute("call flyout1 DragDropBridge Drop News 10 5");
+            Assert.True(shell.Until(() => Titles(shell.Host.Execute("tree flyout1")).SequenceEqual(new[] { "News", "Private", "Games", "Stocks" })));
         }
 
         [Fact]

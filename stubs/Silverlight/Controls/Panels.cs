@@ -288,12 +288,12 @@ namespace System.Windows.Controls
             List<Cell> cells = this.Cells(cols.Length, rows.Length);
 
             // Columns first (children measured with unbounded height), then rows with the column widths known.
-            Solve(cols, availableSize.Width, cells, true, delegate(Cell c, double width)
+            double desiredWidth = Solve(cols, availableSize.Width, cells, true, delegate(Cell c, double width)
             {
                 c.Child.Measure(new Size(width, double.PositiveInfinity));
                 return c.Child.DesiredSize.Width;
             });
-            Solve(rows, availableSize.Height, cells, false, delegate(Cell c, double height)
+            double desiredHeight = Solve(rows, availableSize.Height, cells, false, delegate(Cell c, double height)
             {
                 c.Child.Measure(new Size(Sum(cols, c.Column, c.ColumnSpan), height));
                 return c.Child.DesiredSize.Height;
@@ -303,7 +303,7 @@ namespace System.Windows.Controls
 
             this.measuredColumns = Sizes(cols);
             this.measuredRows = Sizes(rows);
-            return new Size(Sum(cols, 0, cols.Length), Sum(rows, 0, rows.Length));
+            return new Size(desiredWidth, desiredHeight);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
@@ -327,7 +327,8 @@ namespace System.Windows.Controls
 
         // Sizes the tracks of one direction: pixel tracks take their value, auto tracks their largest child, star
         // tracks share what is left (or, when unbounded, their children's size in proportion to their weights).
-        private static void Solve(Track[] tracks, double available, List<Cell> cells, bool columns, Func<Cell, double, double> measure)
+        // Returns the desired size: star tracks desire their children's size, not their share.
+        private static double Solve(Track[] tracks, double available, List<Cell> cells, bool columns, Func<Cell, double, double> measure)
         {
             for (int i = 0; i < tracks.Length; i++)
             {
@@ -375,7 +376,7 @@ namespace System.Windows.Controls
                     fixedTotal += t.Size;
             }
             if (starWeight <= 0)
-                return;
+                return fixedTotal;
             if (!double.IsInfinity(available))
             {
                 double share = Math.Max(0, available - fixedTotal) / starWeight;
@@ -384,14 +385,9 @@ namespace System.Windows.Controls
                     if (tracks[i].Length.IsStar)
                         tracks[i].Size = FrameworkElement.Clamp(share * tracks[i].Length.Value, tracks[i].Min, tracks[i].Max);
                 }
-                foreach (Cell c in cells)
-                {
-                    int start = columns ? c.Column : c.Row, span = columns ? c.ColumnSpan : c.RowSpan;
-                    measure(c, Sum(tracks, start, span));
-                }
-                return;
             }
-            // Unbounded: each star track gets its children's size; then all of them grow to the same size per weight.
+            // Each star track needs its children's size (measured in their share when bounded); then all of them
+            // grow to the same size per weight. Unbounded, the star tracks take that size.
             double unit = 0;
             foreach (Cell c in cells)
             {
@@ -412,15 +408,21 @@ namespace System.Windows.Controls
                 }
                 if (!hasStar)
                     continue;
-                double need = measure(c, double.PositiveInfinity) - others;
+                double need = measure(c, double.IsInfinity(available) ? double.PositiveInfinity : Sum(tracks, start, span)) - others;
                 if (weight > 0 && need > 0)
                     unit = Math.Max(unit, need / weight);
             }
+            double desired = fixedTotal;
             for (int i = 0; i < tracks.Length; i++)
             {
-                if (tracks[i].Length.IsStar)
-                    tracks[i].Size = FrameworkElement.Clamp(unit * tracks[i].Length.Value, tracks[i].Min, tracks[i].Max);
+                if (!tracks[i].Length.IsStar)
+                    continue;
+                double size = FrameworkElement.Clamp(unit * tracks[i].Length.Value, tracks[i].Min, tracks[i].Max);
+                if (double.IsInfinity(available))
+                    tracks[i].Size = size;
+                desired += size;
             }
+            return desired;
         }
 
         // Arrange: non-star tracks keep their measured size; star tracks share the final size.
