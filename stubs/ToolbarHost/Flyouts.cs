@@ -13,6 +13,7 @@ namespace NativeToolbar
         private readonly List<Task> pending = new List<Task>();
         private readonly Dictionary<PluginInstanceHost, Task> loads = new Dictionary<PluginInstanceHost, Task>();
         private int lastFlyout;
+        private PluginInstanceHost active;
 
         /// <summary>
         /// The custom bridge's CreateFlyout/CreateModal: a new window with its own instance, "flyout1", "flyout2", ...,
@@ -43,6 +44,7 @@ namespace NativeToolbar
             {
                 loads[instance] = load;
             }
+            Activate(instance, true);
             return new FlyoutWindow(this, instance);
         }
 
@@ -85,6 +87,42 @@ namespace NativeToolbar
                     Print(instance.Name + ": unloaded");
                 }
             });
+        }
+
+        /// <summary>
+        /// The user acts in an instance (click, type, key, select), or a new flyout window opens: that window becomes the
+        /// active one, and the flyout window active before is deactivated as the native program does, once it has loaded,
+        /// by the call the typed command call &lt;flyout&gt; WindowEvents OnWindowDeactivated makes, when it closes on
+        /// deactivation (SetCloseOnDeactivate). The flyout's own handlers then close it; a window they leave open closes
+        /// itself, as WindowEvents.CloseOnDeactivate says. A new flyout doesn't wait for that. Returns the instance.
+        /// </summary>
+        public PluginInstanceHost Activate(PluginInstanceHost instance, bool later = false)
+        {
+            PluginInstanceHost left = Interlocked.Exchange(ref active, instance);
+            if (left == null || left == instance || !left.IsFlyout)
+            {
+                return instance;
+            }
+            Task load;
+            lock (loads)
+            {
+                loads.TryGetValue(left, out load);
+            }
+            Task deactivated = Later(left.Name, () =>
+            {
+                load?.Wait();
+                if (!left.Closed && left.CloseOnDeactivate)
+                {
+                    Print(left.Name + ": window deactivated");
+                    left.InvokeScriptable("WindowEvents", "OnWindowDeactivated");
+                    CloseWindow(left);
+                }
+            });
+            if (!later)
+            {
+                deactivated.Wait();
+            }
+            return instance;
         }
 
         private List<PluginInstanceHost> Snapshot()

@@ -67,7 +67,7 @@ namespace NativeToolbar
 
         public void CloseWindow() => host.CloseWindow(instance);
 
-        public void ShowWindow() => instance.Visible = true;
+        public void ShowWindow() => instance.Visible |= !instance.Closed;
 
         public void HideWindow() => instance.Visible = false;
 
@@ -177,7 +177,7 @@ namespace NativeToolbar
         }
     }
 
-    /// <summary>The process launcher: records and prints the launch; nothing is started.</summary>
+    /// <summary>The process launcher: records and prints the launch, which succeeds when registry.xml holds the value; nothing is started.</summary>
     public sealed class ProcessLauncher : NativeObject
     {
         private readonly ToolbarHost host;
@@ -193,8 +193,9 @@ namespace NativeToolbar
             {
                 host.Launched.Add(hive + "\\" + key + "\\" + valueName);
             }
-            host.Print("launch the program named in " + hive + "\\" + key + "\\" + valueName);
-            return true;
+            bool found = host.Registry.Exists(hive + "\\" + key, valueName);
+            host.Print("launch the program named in " + hive + "\\" + key + "\\" + valueName + (found ? "" : ": no such value in registry.xml, nothing launched"));
+            return found;
         }
     }
 

@@ -49,6 +49,14 @@ namespace NativeToolbar
             }
         }
 
+        public bool Exists(string key, string name)
+        {
+            lock (keys)
+            {
+                return Key(key, false)?.ContainsKey(name ?? string.Empty) == true;
+            }
+        }
+
         public void Set(string key, string name, object value)
         {
             lock (keys)

@@ -147,7 +147,7 @@ namespace NativeToolbar
             if (page != null && File.Exists(page))
             {
                 Match match = Regex.Match(File.ReadAllText(page), "<title>(.*?)</title>", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-                title = match.Success ? match.Groups[1].Value.Trim() : url;
+                title = match.Success ? System.Net.WebUtility.HtmlDecode(match.Groups[1].Value.Trim()) : url;
             }
             tab.Url = url;
             tab.Title = title;
@@ -325,19 +325,19 @@ namespace NativeToolbar
                     Print(Instance(words[1]).DumpTree().TrimEnd());
                     break;
                 case "click" when n == 3:
-                    Print(Instance(words[1]).Click(words[2]) ?? "clicked " + words[2]);
+                    Print(Activate(Instance(words[1])).Click(words[2]) ?? "clicked " + words[2]);
                     break;
                 case "hover" when n == 3:
                     Print(Instance(words[1]).Hover(words[2]) ?? "mouse over " + words[2]);
                     break;
                 case "type" when n >= 4:
-                    Print(Instance(words[1]).TypeText(words[2], Rest(3)) ?? "typed into " + words[2]);
+                    Print(Activate(Instance(words[1])).TypeText(words[2], Rest(3)) ?? "typed into " + words[2]);
                     break;
                 case "key" when n == 4:
-                    Print(Instance(words[1]).PressKey(words[2], words[3]) ?? "pressed " + words[3] + " on " + words[2]);
+                    Print(Activate(Instance(words[1])).PressKey(words[2], words[3]) ?? "pressed " + words[3] + " on " + words[2]);
                     break;
                 case "select" when n >= 4:
-                    Print(Instance(words[1]).Select(words[2], Rest(3)) ?? "selected " + Rest(3) + " in " + words[2]);
+                    Print(Activate(Instance(words[1])).Select(words[2], Rest(3)) ?? "selected " + Rest(3) + " in " + words[2]);
                     break;
                 case "call" when n >= 4:
                     object result = Instance(words[1]).InvokeScriptable(words[2], words[3], words.Skip(4).Select(Argument).ToArray());

@@ -172,6 +172,19 @@ namespace Toolbar.Tests
         }
 
         /// <summary>Starts the program and lets it load its resources and components.</summary>
+        [Fact]
+        public void AClickInTheToolbarDeactivatesTheSettingsFlyoutWhichClosesAndPutsTheColourBack()
+        {
+            using ShellHost shell = new ShellHost();
+            Start(shell);
+            OpenSettings(shell);
+            Run(shell, "select flyout1 " + ColorList + " Green");
+            Assert.Equal(GreenBar, Probe(shell, "toolbar", "Brush", "THEMEBarBackground"));
+            Run(shell, "click toolbar drawRegionApplication");
+            Assert.Contains("flyout1 (Chameleon) loaded, window 282,36 460x460 hidden closed", Run(shell, "instances"));
+            Assert.Equal(BlueBar, Probe(shell, "toolbar", "Brush", "THEMEBarBackground"));
+        }
+
         private static void Start(ShellHost shell)
         {
             shell.Start();
