@@ -186,7 +186,8 @@ namespace Toolbar.Tests
         [Fact]
         public void JewelAndNoFlyoutButtonLaunchOrNavigateAndSignInAssistantFlyoutLinks()
         {
-            using ShellHost shell = Start("<Value Name=\"SigninAssistantInstallStatus\" Type=\"double\">0</Value>");
+            using ShellHost shell = Start("<Value Name=\"SigninAssistantInstallStatus\" Type=\"double\">0</Value>",
+                "<Registry><Key Path=\"HKLM\\Software\\Games\"><Value Name=\"Launcher\">games.exe</Value></Key></Registry>");
             WebRequest.RegisterPrefix("http://ping.portal.example/", new PingRecorder());
             Assert.Contains("launch the program named in HKLM\\Software\\Games\\Launcher", shell.Host.Execute("click toolbar Button-Standard-Games"));
             Assert.True(shell.Until(() => PingRecorder.Requests.Contains(new Uri("http://ping.portal.example/games"))));
@@ -259,9 +260,13 @@ namespace Toolbar.Tests
             Assert.Equal(contact.ToString(), back.ToString());
         }
 
-        private static ShellHost Start(string hostSettings = null)
+        private static ShellHost Start(string hostSettings = null, string registry = null)
         {
             ShellHost shell = new ShellHost();
+            if (registry != null)
+            {
+                shell.ProfileFile("registry.xml", registry);
+            }
             if (hostSettings != null)
             {
                 shell.ProfileFile("hostsettings.xml", "<HostSettings><Host>" + hostSettings + "</Host></HostSettings>");
