@@ -9,7 +9,7 @@ namespace Microsoft.Toolbar.Chameleon.Config
     /// Process-wide settings holder reached through Instance; Initialize must run before
     /// ControlTypes or SeaPortLoggingSettings are read, or they stay empty or null.
     /// </summary>
-    public class SettingsConfig
+    public partial class SettingsConfig
     {
         static readonly SettingsConfig instance = new SettingsConfig();
         const string SettingsFileName = @"Settings/Settings.xml";
@@ -51,6 +51,7 @@ namespace Microsoft.Toolbar.Chameleon.Config
             // Cleared first so a repeated Initialize does not keep component entries that no layer
             // defines any more.
             this.controlTypes.Clear();
+            this.ClearShellSettings();
             this.Create(doc);
             // Overrides are applied in this order, so for any component name or resource id the
             // last layer that sets it wins; instance-level overrides beat distribution ones, which
@@ -124,6 +125,11 @@ namespace Microsoft.Toolbar.Chameleon.Config
             }
         }
 
+        // Implemented by the toolbar shell's part of this class (004/src/Config/SettingsConfig.cs); the task host has none.
+        partial void ClearShellSettings();
+
+        partial void UpdateShellSettings(XElement settingsElement);
+
         void Create(XDocument settingsDoc)
         {
             if (settingsDoc == null)
@@ -144,6 +150,8 @@ namespace Microsoft.Toolbar.Chameleon.Config
                 SettingsConfig.GetResourceSettings(settingsElement);
 
                 this.GetComponentSettings(settingsElement);
+
+                this.UpdateShellSettings(settingsElement);
 
                 // The first layer that reaches this point creates the logging settings; every
                 // later layer only updates that same object.
