@@ -619,10 +619,9 @@ namespace Microsoft.Msn.Msntb.Tasks
             while (feedEnumerator.MoveNext())
             {
                 var feedElement = feedEnumerator.Current;
-                // The category is taken back out of the element name from the text before the
-                // first underscore. A category key must therefore match that prefix to be found in
-                // MsnChannels.
-                string feedName = ContentRefreshTask.GetCategoryName(feedElement.Name.LocalName);
+                // The category is found by matching the element name against the unique feed
+                // names of the configured feeds, so that it can be looked up in MsnChannels.
+                string feedName = ContentRefreshTask.GetCategoryNameForFeedElement(feedElement.Name.LocalName);
                 MsnChannelConfig channel;
                 if (SettingsConfig.Instance.MsnChannels.TryGetValue(feedName, out channel) && !disabledButtons.Contains(channel.Id))
                 {
@@ -639,9 +638,9 @@ namespace Microsoft.Msn.Msntb.Tasks
                     {
                         string feedRefreshTime = refreshTimeElement.Value;
                         DateTime resultTime;
-                        // This uses culture-sensitive parsing, whereas the stored values are
-                        // written with the invariant culture.
-                        if (!string.IsNullOrEmpty(feedRefreshTime) && DateTime.TryParse(feedRefreshTime, out resultTime))
+                        // The stored values are written with the invariant culture, so they are
+                        // parsed with it as well.
+                        if (!string.IsNullOrEmpty(feedRefreshTime) && DateTime.TryParse(feedRefreshTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out resultTime))
                         {
                             // Earliest value for time is DateTime.MaxValue, so any earlier value stored in the document
                             // should be treated as an earlier refresh time. If no early time is found show data won't be refreshed.
@@ -678,6 +677,22 @@ namespace Microsoft.Msn.Msntb.Tasks
             }
 
             return earliestRefreshInterval;
+        }
+
+        private static string GetCategoryNameForFeedElement(string uniqueFeedName)
+        {
+            foreach (string categoryName in SettingsConfig.Instance.ArticleDataSources.Keys)
+            {
+                foreach (ArticleDataConfig articleData in SettingsConfig.Instance.ArticleDataSources[categoryName])
+                {
+                    if (ContentRefreshTask.GetUniqueFeedName(articleData.Name, categoryName) == uniqueFeedName)
+                    {
+                        return categoryName;
+                    }
+                }
+            }
+
+            return ContentRefreshTask.GetCategoryName(uniqueFeedName);
         }
 
         private static string GetCategoryName(string uniqueFeedName)
@@ -2032,6 +2047,11 @@ namespace Microsoft.Msn.Msntb.Tasks
         {
             if (this.isStopDownloading)
             {
+                lock (this.lockObj)
+                {
+                    this.requestCounter--;
+                }
+
                 downloadRequest.Dispose();
                 return;
             }
