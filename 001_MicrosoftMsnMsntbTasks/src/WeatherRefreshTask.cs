@@ -353,8 +353,8 @@ namespace Microsoft.Msn.Msntb.Tasks
         /// <returns>A Uri of the weather data service</returns>
         private static Uri GetWeatherDataServiceUri(string locations, string degType, string culture)
         {
-            // The settings URL, or the built-in one, always yields a non-empty string, so the
-            // appended query below is reached only if that changes.
+            // With no weather data URL in the settings an empty string is returned, and the
+            // built-in URL with the query appended below is used.
             string weatherUrlStr = GetWeatherDataServiceUrlFromSettings(locations,degType,culture);
            
             if (string.IsNullOrEmpty(weatherUrlStr))
@@ -386,15 +386,15 @@ namespace Microsoft.Msn.Msntb.Tasks
         /// <returns>Weather data service url</returns>
         private static string GetWeatherDataServiceUrlFromSettings(string locations, string degType, string culture)
         {
-            string weatherUrlStr = "http://weather.partners.example/data.aspx?src=msntoolbar";
+            string weatherUrlStr = string.Empty;
             if (!string.IsNullOrEmpty(SettingsConfig.Instance.WeatherSettings.WeatherData))
             {
                 weatherUrlStr = SettingsConfig.Instance.WeatherSettings.WeatherData;
             }
 
             // Tokens "[wea_locations]", "[degree_type]" and "[current_culture]" in the configured
-            // URL are replaced; the built-in URL has none, so it is returned without these
-            // parameters. Values are inserted without URL encoding.
+            // URL are replaced; with no configured URL an empty string is returned. Values are
+            // inserted without URL encoding.
             string configuredUrlStr = weatherUrlStr.Replace("[wea_locations]", locations).Replace("[degree_type]", degType).Replace("[current_culture]", culture);
             return configuredUrlStr;
         }
@@ -579,7 +579,14 @@ namespace Microsoft.Msn.Msntb.Tasks
 
                     if (!string.IsNullOrEmpty(responseString))
                     {
-                        XDocument revIpDom = XDocument.Parse(responseString);
+                        XDocument revIpDom = null;
+                        try
+                        {
+                            revIpDom = XDocument.Parse(responseString);
+                        }
+                        catch
+                        {
+                        }
 
                         if (null != revIpDom)
                         {

@@ -140,6 +140,17 @@ namespace Toolbar.Tests
         }
 
         [Fact]
+        public void ReverseIpAnswerThatIsNotXmlGivesTheDefaultLocationsWeather()
+        {
+            using ShellHost shell = Prepare(withData: false);
+            File.WriteAllText(Path.Combine(shell.Web, "location.example", "reverseip_service=weather"), "Service unavailable");
+            Web(shell, "data.aspx_wealocations=wc_USNY0996&weadegreetype=F&culture=en-US", Weather("wc:USNY0996", "New York, NY", "F", 41));
+            shell.Start();
+            Assert.True(shell.Until(() => Button(shell) == "41°F"));
+            Assert.EndsWith("wc:USNY0996", Stored(shell, "Code"));
+        }
+
+        [Fact]
         public void RefreshIsDueAtTheStoredTime()
         {
             using ShellHost shell = Prepare();
