@@ -130,6 +130,15 @@ namespace Microsoft.Msn.Toolbar.Common.FlyoutControl
             }
 
             // Must clear it out before adding images otherwise previously added images will render too.
+            foreach (UIElement child in this.imageCollection.Children)
+            {
+                StackPanel row = child as StackPanel;
+                if (row != null)
+                {
+                    row.Children.Clear();
+                }
+            }
+
             this.imageCollection.Children.Clear();
             // Images are taken two at a time from the start. Example: 5 images give pairs (0,1),
             // (2,3) and a single 4, for heights 40 + 40 + 80 = 160 plus the title.
