@@ -311,6 +311,7 @@ namespace Microsoft.Msn.Toolbar.Common.FlyoutControl
                     {
                         if (this.accordianContent != null)
                         {
+                            this.accordianState.Stop();
                             this.accordianContent.Height = double.NaN;
                             this.accordianContent.UpdateLayout();
                         }
@@ -327,7 +328,7 @@ namespace Microsoft.Msn.Toolbar.Common.FlyoutControl
                 // This pushes the value stored before the template existed onto the toggle. It
                 // runs before the Checked and Unchecked handlers are attached, so the initial
                 // state is applied without animation.
-                this.accordianToggle.IsChecked = this.IsOpened;
+                this.accordianToggle.IsChecked = (bool)this.GetValue(IsOpenedProperty);
                 if (!this.IsOpened)
                 {
                     // Starting closed sets the height to 0 at once, without animating.
@@ -343,10 +344,10 @@ namespace Microsoft.Msn.Toolbar.Common.FlyoutControl
                         // The content must be visible before it is measured, because a collapsed
                         // element measures as zero height.
                         this.accordianContent.Visibility = Visibility.Visible;
-                        this.UpdateContentHeight();
                         // Stopping first lets a reversal in mid-animation restart cleanly from the
                         // newly set start value.
                         this.accordianState.Stop();
+                        this.UpdateContentHeight();
                         this.accordianStateStart.Value = 0;
                         this.accordianStateEnd.Value = this.contentHeight;
                         this.accordianState.Begin();
