@@ -2163,7 +2163,7 @@ namespace Microsoft.Toolbar.Chameleon
                     // Data has the form "name|key1|value1|key2|value2". For example
                     // "Chameleon|SettingsPanel|2" gives app "Chameleon" with SettingsPanel=2. A
                     // trailing key without a value is dropped, and a repeated key keeps its last
-                    // value.
+                    // value. A pipe inside a key or value arrives as DataDelimiterEncode.
                     string[] dataValues = data.Split(new string[] { "|" }, StringSplitOptions.None);
 
                     if (dataValues.Length > 0)
@@ -2171,7 +2171,7 @@ namespace Microsoft.Toolbar.Chameleon
                         appName = dataValues[0];
                         for (int i = 2; i < dataValues.Length; i += 2)
                         {
-                            appData[dataValues[i - 1]] = dataValues[i];
+                            appData[dataValues[i - 1].Replace(Flyout.DataDelimiterEncode, Flyout.DataDelimiter)] = dataValues[i].Replace(Flyout.DataDelimiterEncode, Flyout.DataDelimiter);
                         }
                     }
 

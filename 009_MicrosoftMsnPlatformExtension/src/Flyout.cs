@@ -54,11 +54,11 @@ namespace Microsoft.Msn.PlatformExtension
             StringBuilder sb = new StringBuilder();
             sb.Append(clientData.Name);
             // Serialized form is the component name followed by "|key|value" for each entry. For
-            // example, Name plus {a:1} gives "Name|a|1". Keys and values are appended as they are,
-            // not escaped.
+            // example, Name plus {a:1} gives "Name|a|1". Any pipe inside a key or value is
+            // replaced with DataDelimiterEncode.
             foreach (string key in data.Keys)
             {
-                sb.Append(DataDelimiter + key + DataDelimiter + data[key]);
+                sb.Append(DataDelimiter + key.Replace(DataDelimiter, DataDelimiterEncode) + DataDelimiter + (data[key] ?? string.Empty).Replace(DataDelimiter, DataDelimiterEncode));
             }
 
             this.flyoutData = sb.ToString();
@@ -470,14 +470,13 @@ namespace Microsoft.Msn.PlatformExtension
         {
             bool state = false;
 
-            // The first call, and any call within 5000 ms of the stored time, refresh the
-            // timestamp and report false. Only a gap of more than 5 s between polls reports true.
-            // Polling often therefore keeps the result false.
-            if ((this.prevRenderingStateTime == DateTime.MinValue) || (DateTime.Now.Subtract(this.prevRenderingStateTime).TotalMilliseconds <= 5000))
+            // The first call stores the timestamp and reports false. Later calls report true once
+            // more than 5 s have passed since that first call, however often they poll.
+            if (this.prevRenderingStateTime == DateTime.MinValue)
             {
                 this.prevRenderingStateTime = DateTime.Now;
             }
-            else
+            else if (DateTime.Now.Subtract(this.prevRenderingStateTime).TotalMilliseconds > 5000)
             {
                 state = true;
             }
