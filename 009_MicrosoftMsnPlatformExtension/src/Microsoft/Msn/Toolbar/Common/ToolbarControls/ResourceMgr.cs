@@ -780,7 +780,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
 
         private static string GetCleanedUrl(Uri url)
         {
-            return url.AbsoluteUri.Replace(url.Query, string.Empty);
+            return string.IsNullOrEmpty(url.Query) ? url.AbsoluteUri : url.AbsoluteUri.Replace(url.Query, string.Empty);
         }
 
         private static bool IsWithinResourceFolder(string relativePath)
@@ -1496,8 +1496,8 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
                         {
                             // A missing, non-numeric or negative interval is left null, so the
                             // caller keeps the value from the previous layer. A non-numeric value
-                            // makes the cast throw FormatException, which the XmlException handler
-                            // does not catch.
+                            // makes the cast throw FormatException, which is caught and logged below,
+                            // so the rest of that layer is skipped.
                             configErrorRefreshInterval = (int?)appSettings.Attribute("ErrorRefreshInterval");
                             if (!configErrorRefreshInterval.HasValue || configErrorRefreshInterval.Value < 0)
                             {
@@ -1552,6 +1552,10 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
                     }
                 }
                 catch (XmlException e)
+                {
+                    Tracing.Instance.LogTrace("TraceWarning", "ResourceMgr.ParseConfigXml", "Invalid config XML - " + e.Message + e.StackTrace);
+                }
+                catch (FormatException e)
                 {
                     Tracing.Instance.LogTrace("TraceWarning", "ResourceMgr.ParseConfigXml", "Invalid config XML - " + e.Message + e.StackTrace);
                 }
