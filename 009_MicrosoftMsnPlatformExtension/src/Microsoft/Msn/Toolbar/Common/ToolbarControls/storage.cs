@@ -1123,8 +1123,8 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
             if (!string.IsNullOrEmpty(keyPath))
             {
                 string filePath = (versionIndependent ? this.versionIndependentStore : this.versionDependentStore);
-                // No pattern is added, so GetDirectoryNames receives the key path itself.
-                filePath += "\\" + keyPath;
+                // "\\*" lists the directories inside keyPath.
+                filePath += "\\" + keyPath + "\\*";
 
                 StorageState state = new ReadState(filePath);
 
@@ -1712,7 +1712,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
         private void DeleteDirectory(string directory)
         {
             // delete all sub directories        
-            string[] dirs = this.isostore.GetDirectoryNames(directory);
+            string[] dirs = this.isostore.GetDirectoryNames(directory + "\\*");
             foreach (string dir in dirs)
             {
                 this.DeleteDirectory(directory + "\\" + dir);
