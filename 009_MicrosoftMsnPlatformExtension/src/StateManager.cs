@@ -133,10 +133,13 @@ namespace Microsoft.Msn.PlatformExtension
             SessionState state = new SessionState(sessionId, parentWindow, frameWindow);
             // These handlers are removed in DisposeState with matching delegates; the two lists
             // must stay in step or the manager keeps sessions alive.
-            state.Browser.ToolbarHidden += new Action<bool>(RaiseToolbarHidden);
-            state.Browser.ToolbarVisible += new Action<bool>(RaiseToolbarVisible);
-            state.Browser.CatastrophicUIVisible += new Action(RaiseCatastrophicUIVisible);
-            state.Browser.TheaterMode += new Action(RaiseTheaterModeVisible);
+            if (state.Browser != null)
+            {
+                state.Browser.ToolbarHidden += new Action<bool>(RaiseToolbarHidden);
+                state.Browser.ToolbarVisible += new Action<bool>(RaiseToolbarVisible);
+                state.Browser.CatastrophicUIVisible += new Action(RaiseCatastrophicUIVisible);
+                state.Browser.TheaterMode += new Action(RaiseTheaterModeVisible);
+            }
             // Re-creating an existing id replaces the stored state without saving or disposing the
             // old one or unhooking its events.
             statesMap[sessionId] = state;  // The client app who's doing this now needs to call ActivateSession after creating the browser.
@@ -249,10 +252,13 @@ namespace Microsoft.Msn.PlatformExtension
         {
             // New delegates over the same instance method compare equal, so these removals match
             // the subscriptions made in CreateNewSession.
-            state.Browser.ToolbarHidden -= new Action<bool>(RaiseToolbarHidden);
-            state.Browser.ToolbarVisible -= new Action<bool>(RaiseToolbarVisible);
-            state.Browser.CatastrophicUIVisible -= new Action(RaiseCatastrophicUIVisible);
-            state.Browser.TheaterMode -= new Action(RaiseTheaterModeVisible);
+            if (state.Browser != null)
+            {
+                state.Browser.ToolbarHidden -= new Action<bool>(RaiseToolbarHidden);
+                state.Browser.ToolbarVisible -= new Action<bool>(RaiseToolbarVisible);
+                state.Browser.CatastrophicUIVisible -= new Action(RaiseCatastrophicUIVisible);
+                state.Browser.TheaterMode -= new Action(RaiseTheaterModeVisible);
+            }
             state.Dispose();
         }
 

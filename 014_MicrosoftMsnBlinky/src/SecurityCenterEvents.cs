@@ -131,6 +131,12 @@ namespace Microsoft.Msn.Blinky
         {
             Tracing.Instance.LogTrace("TraceInfo", "SecurityCenter", "SecurityCenterEvents Load State");
 
+            // A session without a browser has nothing to subscribe to.
+            if (state.Browser == null)
+            {
+                return;
+            }
+
             WebBrowserType editionType = state.Browser.GetBrowserType();
 
             if (!this.initialized)
@@ -186,6 +192,11 @@ namespace Microsoft.Msn.Blinky
         {
             Tracing.Instance.LogTrace("TraceInfo", "SecurityCenter", "SecurityCenterEvents Save State");
             var browser = state.Browser;
+            if (browser == null)
+            {
+                return;
+            }
+
             WebBrowserType editionType = browser.GetBrowserType();
 
             // Membership checks guard against a save that comes before the features for that
