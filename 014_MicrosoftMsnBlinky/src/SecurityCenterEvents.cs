@@ -282,24 +282,21 @@ namespace Microsoft.Msn.Blinky
             string version = Browser.GetBrowserVersion();
             int majorVersion, minorVersion;
 
-            // If the version cannot be parsed, no PhishingFilter_IE feature is created, and the
-            // indexer lookup in the PhishingSite_IE constructor below would throw
-            // KeyNotFoundException.
-            if (WebBrowser.TryParseVersionString(version, out majorVersion, out minorVersion))
+            // If the version cannot be parsed, the PhishingFilter_IE feature is created as for
+            // versions other than 6, so the lookups of that feature always succeed.
+            bool parsed = WebBrowser.TryParseVersionString(version, out majorVersion, out minorVersion);
+            if (parsed && majorVersion == 6) // IE 6
             {
-                if (majorVersion == 6) // IE 6
-                {
-                    // Under major version 6 there is no fix delegate; the action only navigates to
-                    // the filter page.
-                    features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
-                        delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEFilter]); }, null);
-                }
-                else
-                {
-                    features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
-                       EnableIEPhishing,
-                       delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEBlockedSite]); });
-                }
+                // Under major version 6 there is no fix delegate; the action only navigates to
+                // the filter page.
+                features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
+                    delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEFilter]); }, null);
+            }
+            else
+            {
+                features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
+                   EnableIEPhishing,
+                   delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEBlockedSite]); });
             }
 
             // PhishingSite_IE depends on PhishingFilter_IE, so it is hidden, unlogged and left out
