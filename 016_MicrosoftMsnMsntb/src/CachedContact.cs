@@ -110,8 +110,8 @@ namespace Microsoft.Msn.Msntb {
 					// throws, and the entry becomes null.
 					contact.Index = Convert.ToInt32(array[0], CultureInfo.InvariantCulture);
 					// "&pipe;" is turned back into "|", reversing the escape in ToString.
-					contact.SigninName = array[1].Replace("&pipe;", "|");
-					contact.FriendlyName = array[2].Replace("&pipe;", "|");
+					contact.SigninName = array[1].Replace("&tilde;", CachedContact.CachedContactPropDelimiter).Replace("&pipe;", "|");
+					contact.FriendlyName = array[2].Replace("&tilde;", CachedContact.CachedContactPropDelimiter).Replace("&pipe;", "|");
 					// The status number is not checked against the enum, so an unlisted value
 					// passes through. An entry with fewer than four fields throws before this
 					// point.
@@ -131,8 +131,8 @@ namespace Microsoft.Msn.Msntb {
 		/// <returns></returns>
 		public override string ToString() {
 			StringBuilder builder = new StringBuilder();
-			string signin = signinName.Replace("|", "&pipe;");
-			string friend = friendlyName.Replace("|", "&pipe;");
+			string signin = signinName.Replace("|", "&pipe;").Replace(CachedContact.CachedContactPropDelimiter, "&tilde;");
+			string friend = friendlyName.Replace("|", "&pipe;").Replace(CachedContact.CachedContactPropDelimiter, "&tilde;");
 			
 			// For example, index 5, signin "a|b", friendly "Ann" and status 1 give
 			// "5~a&pipe;b~Ann~1".

@@ -252,12 +252,15 @@ namespace Toolbar.Tests
         }
 
         [Fact]
-        public void CachedContactStringKeepsTheContactAndEscapesPipes()
+        public void CachedContactStringKeepsTheContactAndEscapesPipesAndTildes()
         {
             CachedContact contact = new CachedContact(3, "ann|x@live.example", "Ann", 34);
             Assert.Equal("3~ann&pipe;x@live.example~Ann~34", contact.ToString());
             CachedContact back = CachedContact.FromString(contact.ToString());
             Assert.Equal(contact.ToString(), back.ToString());
+            CachedContact tilde = new CachedContact(4, "bo@live.example", "Bo~Work", 2);
+            Assert.Equal("4~bo@live.example~Bo&tilde;Work~2", tilde.ToString());
+            Assert.Equal(tilde.ToString(), CachedContact.FromString(tilde.ToString()).ToString());
         }
 
         private static ShellHost Start(string hostSettings = null, string registry = null)
