@@ -479,8 +479,8 @@ namespace Microsoft.Msn.Msntb
                 if (feed.Items != null && feed.Items.Count > 0)
                 {
                     string firstItemTitle = feed.Items[0].Title;
-                    // Only the first item feeds the alert, and its Link must be set.
-                    this.breakingNewsLink = feed.Items[0].Link.AbsoluteUri;
+                    // Only the first item feeds the alert, and its Link may be unset.
+                    this.breakingNewsLink = feed.Items[0].Link != null ? feed.Items[0].Link.AbsoluteUri : string.Empty;
 
                     // The alert shows when either the title or the link is present. With an empty
                     // title, only the "BreakingNews" label appears.
