@@ -389,6 +389,7 @@ namespace Microsoft.Msn.Msntb {
 					new WindowEvents.MouseWheelHandler(MouseWheelEventHandler);
 		
 				WindowEvents.Instance.WindowDeactivated -= new WindowEvents.WindowDeactivatedHandler(OnFlyoutWindowDeactivated);
+				App.WindowsLiveEvents.MessengerStatusChanged -= new WindowsLiveEvents.MessengerStatusChangedHandler(OnMessengerStatusChanged);
 		
 				App.CurrentInstance.DestroyingControl -= new Action(ClosePopUp);
 
