@@ -275,7 +275,7 @@ namespace Microsoft.Msn.Msntb
             // currentFocusIndex indexes channelPanel.Children, which holds totalOverflowButtons
             // items, so the last valid index is total - 1. It is clamped there without scrolling
             // again.
-            if (this.currentFocusIndex == this.totalOverflowButtons)
+            if (this.currentFocusIndex >= this.totalOverflowButtons)
             {
                 this.currentFocusIndex = this.totalOverflowButtons - 1;
             }
