@@ -26,6 +26,11 @@ namespace Microsoft.Msn.Msntb
         /// Stays null until a non-negative count is first assigned.
         /// </summary>
         private long? ticketCount;
+
+        /// <summary>
+        /// Number of instances not yet disposed, across all containers.
+        /// </summary>
+        private static int liveInstanceCount;
      
         //--------------------------------------------------------
         //
@@ -40,6 +45,7 @@ namespace Microsoft.Msn.Msntb
             // Every container subscribes to this, so a search-app request opens the flyout from
             // whichever instance exists.
             ToolbarEvents.Instance.SearchRewardsButtonClick += Instance_SearchRewardsButtonClick;
+            liveInstanceCount++;
             
             // Only the toolbar copy subscribes to client events. The overflow copy mirrors it
             // through ButtonData.StateUpdated.
@@ -119,9 +125,10 @@ namespace Microsoft.Msn.Msntb
             App.BingRewardsEvents.BingRewardsClientStateChanged -= ClientStateChangedHandler;
             ToolbarEvents.Instance.RewardsInteraction -= RewardsInteraction;
 
-            // This disposes the app-wide wrapper and clears it. Any later click then takes the
-            // BRCClientError path.
-            if (App.BingRewardsClientWrapper != null)
+            // The last instance to be disposed disposes the app-wide wrapper and clears it. Any
+            // later click then takes the BRCClientError path.
+            liveInstanceCount--;
+            if (liveInstanceCount <= 0 && App.BingRewardsClientWrapper != null)
             {
                 App.BingRewardsClientWrapper.Dispose();
                 App.BingRewardsClientWrapper = null;
