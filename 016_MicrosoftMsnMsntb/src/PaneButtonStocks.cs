@@ -133,7 +133,7 @@ namespace Microsoft.Msn.Msntb
                 // Keeps the combined text at exactly MaxTickerLength. With a limit of 20 and a
                 // 4-character symbol, a 20-character value run is cut to 13 characters plus "...",
                 // giving 4 + 16 = 20.
-                stockValueRun.Text = stockValueRun.Text.Remove(SettingsConfig.Instance.StockSettings.MaxTickerLength - maxLength - 3) + "...";
+                stockValueRun.Text = stockValueRun.Text.Remove(Math.Max(0, SettingsConfig.Instance.StockSettings.MaxTickerLength - maxLength - 3)) + "...";
             }
             return stockValueRun;
         }
@@ -251,7 +251,7 @@ namespace Microsoft.Msn.Msntb
 
         private void ChangeStockButtonView(bool toContentView)
         {
-            if (toContentView && this.stockDataList.Count > 0)
+            if (toContentView && this.stockDataList != null && this.stockDataList.Count > 0)
             {
                 this.Width = PaneButtonStocks.MaxButtonWidth;
                 VisualStateManager.GoToState(this, this.ContentView.Name, true);
