@@ -289,6 +289,7 @@ namespace Microsoft.Msn.Msntb.Rewards
             this.descriptionList.Clear();
 
             this.BtnAction.Content = null;
+            this.txtResult.Text = string.Empty;
             // Re-enables the button, which is disabled after each click.
             this.BtnAction.IsEnabled = true;
             // In simple view this starts true, so every run goes to the description and every
