@@ -218,6 +218,11 @@ namespace Microsoft.Msn.Msntb
             this.Ticker.IsTabStop = true;
             this.SearchButton.IsTabStop = true;
             this.StockText.IsTabStop = true;
+
+            if (this.StocksListBox.VerticalTabsListBox.SelectedItem is ListBoxItem selectedItem)
+            {
+                selectedItem.IsTabStop = true;
+            }
         }
 
         /// <summary>
