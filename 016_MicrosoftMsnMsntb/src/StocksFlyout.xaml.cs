@@ -524,11 +524,11 @@ namespace Microsoft.Msn.Msntb
             // If startDate and endDate do not cover the configured months range, it's not possible to render the graph correctly.
             if (endDate.ToFileTime() >= upperLimit.ToFileTime() && endDate.ToFileTime() <= graphMin.ToFileTime())
             {
-                // Steps forward one month at a time until the month number equals the end's month.
+                // Steps forward one month at a time until the month and year equal the end's.
                 // For example, 15 Jan to 3 Jul counts Jan through Jun, which gives 6.
                 for (; startDate.ToFileTime() <= endDate.ToFileTime(); startDate = startDate.AddMonths(1))
                 {
-                    if (startDate.Month == endDate.Month)
+                    if (startDate.Month == endDate.Month && startDate.Year == endDate.Year)
                     {
                         break;
                     }

@@ -37,7 +37,11 @@ namespace Toolbar.Tests
             Assert.Contains("TextBlock #EndMonth \"Dec\"", tree);
 
             shell.Host.Execute("select flyout1 verticalTabsListBox 1");
-            Assert.Matches("FlyoutControlStockDownBadge\\n.*\\n\\s*TextBlock #ChangeText2 \"-0.42 \\(-1.00%\\)\"", shell.Host.Execute("tree flyout1"));
+            tree = shell.Host.Execute("tree flyout1");
+            Assert.Matches("FlyoutControlStockDownBadge\\n.*\\n\\s*TextBlock #ChangeText2 \"-0.42 \\(-1.00%\\)\"", tree);
+            // A history of a whole year, December to December, spans twelve months.
+            Assert.Contains("TextBlock #GeneratedDuration \"12 MONTHS\"", tree);
+            Assert.Contains("TextBlock #StartMonth \"Dec\"", tree);
             shell.Host.Execute("select flyout1 verticalTabsListBox 2");
             Assert.Matches("FlyoutControlStocksUnchBadge\\n.*\\n\\s*TextBlock #ChangeText2 \"Unchanged\"", shell.Host.Execute("tree flyout1"));
             Assert.Contains("tab 1: navigated to http://money.portal.example/chart?symbol=CONX", shell.Host.Execute("click flyout1 ChartButton"));
@@ -100,7 +104,7 @@ namespace Toolbar.Tests
         {
             ShellHost shell = new ShellHost();
             Quote(shell, "CONT", "Contoso Ltd", "27.91", "0.35", "1.27");
-            Quote(shell, "FABR", "Fabrikam Consolidated", "41.50", "-0.42", "-1.00");
+            Quote(shell, "FABR", "Fabrikam Consolidated", "41.50", "-0.42", "-1.00", 53);
             Quote(shell, "CONX", "Conexo Corp", "3.20", "0", "0");
             Web(shell, "find?symbol=CON", "<tickers><ticker symbol=\"CONT\" name=\"Contoso Ltd\" last=\"27.905\" change=\"0.35\" percentchange=\"1.27\" />"
                 + "<ticker symbol=\"CONX\" name=\"Conexo Corp\" last=\"3.2\" change=\"unch\" percentchange=\"0\" /></tickers>");
@@ -129,15 +133,15 @@ namespace Toolbar.Tests
             return shell;
         }
 
-        /// <summary>The quote file of a symbol and its weekly price history from January to December.</summary>
-        private static void Quote(ShellHost shell, string symbol, string company, string last, string change, string percent)
+        /// <summary>The quote file of a symbol and its weekly price history of the given weeks up to mid-December (50: from January).</summary>
+        private static void Quote(ShellHost shell, string symbol, string company, string last, string change, string percent, int weeks = 50)
         {
             Web(shell, "quote?symbol=" + symbol, "<quotes><quote symbol=\"" + symbol + "\" company=\"" + company + "\" last=\"" + last + "\" change=\"" + change
                 + "\" pctchange=\"" + percent + "\" volume=\"1,234,000\" marketcap=\"2.5B\" peratio=\"12.3\" currency=\"USD\" exchange=\"NASDAQ\" quotedelay=\"15\" lastsaletime=\"12/11/2026 16:00:00\" /></quotes>");
             StringBuilder history = new StringBuilder("Date,Open,High,Low,Close,Volume,Bid,Ask,Change,Yield");
-            for (int week = 0; week < 50; week++)
+            for (int week = 0; week < weeks; week++)
             {
-                string day = new System.DateTime(2026, 1, 5).AddDays(7 * week).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                string day = new System.DateTime(2026, 1, 5).AddDays(7 * (week + 50 - weeks)).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                 string close = (20 + week % 7).ToString() + ".5";
                 history.Append("|" + day + "," + close + "," + close + "," + close + "," + close + ",1000,0,0,0,0");
             }
