@@ -162,8 +162,8 @@ namespace Microsoft.Msn.Msntb
         /// <param name="maxSize">Total size of box (can be larger)</param>
         internal void OpenFlyout(string name, Dictionary<string, string> data, Rect rect, Size maxSize)
         {
-            // FlyoutReadyToOpen is not a pure check: it also disposes or closes a failed, disposed
-            // or closing flyout and clears the field. A false result means a flyout is still
+            // FlyoutReadyToOpen is not a pure check: it also disposes or closes a failed, disposed,
+            // closing or open flyout and clears the field. A false result means a flyout is still
             // initializing, and this request is dropped without telling the caller.
             if (!this.FlyoutReadyToOpen())
             {
@@ -211,16 +211,16 @@ namespace Microsoft.Msn.Msntb
         /// <returns>Whether the FlyoutMgr is ready to open a Flyout</returns>
         internal bool FlyoutReadyToOpen()
         {
-            // Opening is allowed when there is no current flyout, or when it is in any state not
-            // listed below.
+            // Opening is refused only while the current flyout is initializing; any other
+            // flyout is released, and an open one is closed first.
             bool flyoutReady = true;
 
             // The flyout is currently open.
             if (this.flyout != null)
             {
-                // Failed, Disposed and Closing flyouts are released and forgotten so a new one can
-                // replace them. Only Initializing blocks, which stops a second click from starting
-                // another flyout while the first is being created.
+                // Failed, Disposed and Closing flyouts are released and forgotten, and an open one
+                // is closed, so a new one can replace them. Only Initializing blocks, which stops a
+                // second click from starting another flyout while the first is being created.
                 switch (this.flyout.CurrentState)
                 {
                     case FlyoutState.Failed:
@@ -240,6 +240,13 @@ namespace Microsoft.Msn.Msntb
 
                         // Don't open another flyout if we're already opening one
                         flyoutReady = false;
+                        break;
+                    default:
+
+                        // Close the open flyout before another one replaces it.
+                        this.flyout.CloseFlyout();
+                        this.flyout.Dispose();
+                        this.flyout = null;
                         break;
                 }
             }

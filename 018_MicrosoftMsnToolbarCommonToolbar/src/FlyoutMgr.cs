@@ -54,7 +54,7 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
 
         /// <summary>
         /// Clears out a finished or closing flyout so a new one can open; returns false only while
-        /// the current flyout is still being created. Any other state leaves the flyout in place
+        /// the current flyout is still being created. Any other state closes and disposes the flyout
         /// and returns true.
         /// </summary>
         public static bool FlyoutReadyToOpen()
@@ -79,6 +79,11 @@ namespace Microsoft.Msn.Toolbar.Common.ToolbarControls
                         // A second open during creation is refused instead of starting a parallel
                         // window.
                         readyToOpen = false;
+                        break;
+                    default:
+                        flyout.CloseFlyout();
+                        flyout.Dispose();
+                        flyout = null;
                         break;
                 }
             }

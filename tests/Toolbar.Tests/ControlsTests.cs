@@ -67,9 +67,8 @@ namespace Toolbar.Tests
         [Fact]
         public void FlyoutManagerRefusesAnOpenWhileTheFlyoutIsBeingCreated()
         {
-            // Rendering refuses (and keeps the flyout); Rendered lets the next open through; Destroying closes and
-            // drops it; Destroyed drops it.
-            Assert.Equal("0:refused kept,open refused,1:ready kept,Close,2:ready dropped,3:ready dropped", Call("FlyoutStates", new object[] { new[] { 0, 1, 2, 3 } }));
+            // Rendering refuses (and keeps the flyout); Rendered and Destroying close and drop it; Destroyed drops it.
+            Assert.Equal("0:refused kept,open refused,Close,1:ready dropped,Close,2:ready dropped,3:ready dropped", Call("FlyoutStates", new object[] { new[] { 0, 1, 2, 3 } }));
         }
 
         private object Call(string method, params object[] args)
