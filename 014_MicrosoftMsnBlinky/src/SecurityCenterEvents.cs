@@ -131,6 +131,12 @@ namespace Microsoft.Msn.Blinky
         {
             Tracing.Instance.LogTrace("TraceInfo", "SecurityCenter", "SecurityCenterEvents Load State");
 
+            // A session without a browser has nothing to subscribe to.
+            if (state.Browser == null)
+            {
+                return;
+            }
+
             WebBrowserType editionType = state.Browser.GetBrowserType();
 
             if (!this.initialized)
@@ -186,6 +192,11 @@ namespace Microsoft.Msn.Blinky
         {
             Tracing.Instance.LogTrace("TraceInfo", "SecurityCenter", "SecurityCenterEvents Save State");
             var browser = state.Browser;
+            if (browser == null)
+            {
+                return;
+            }
+
             WebBrowserType editionType = browser.GetBrowserType();
 
             // Membership checks guard against a save that comes before the features for that
@@ -271,24 +282,21 @@ namespace Microsoft.Msn.Blinky
             string version = Browser.GetBrowserVersion();
             int majorVersion, minorVersion;
 
-            // If the version cannot be parsed, no PhishingFilter_IE feature is created, and the
-            // indexer lookup in the PhishingSite_IE constructor below would throw
-            // KeyNotFoundException.
-            if (WebBrowser.TryParseVersionString(version, out majorVersion, out minorVersion))
+            // If the version cannot be parsed, the PhishingFilter_IE feature is created as for
+            // versions other than 6, so the lookups of that feature always succeed.
+            bool parsed = WebBrowser.TryParseVersionString(version, out majorVersion, out minorVersion);
+            if (parsed && majorVersion == 6) // IE 6
             {
-                if (majorVersion == 6) // IE 6
-                {
-                    // Under major version 6 there is no fix delegate; the action only navigates to
-                    // the filter page.
-                    features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
-                        delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEFilter]); }, null);
-                }
-                else
-                {
-                    features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
-                       EnableIEPhishing,
-                       delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEBlockedSite]); });
-                }
+                // Under major version 6 there is no fix delegate; the action only navigates to
+                // the filter page.
+                features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
+                    delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEFilter]); }, null);
+            }
+            else
+            {
+                features[Sec.PhishingFilter_IE] = new SecurityFeature(Sec.PhishingFilter_IE, SecLogging.PhishingFilter,
+                   EnableIEPhishing,
+                   delegate { App.Navigate(SecurityCenterConfig.Instance[SecConfig.UrlIEBlockedSite]); });
             }
 
             // PhishingSite_IE depends on PhishingFilter_IE, so it is hidden, unlogged and left out
