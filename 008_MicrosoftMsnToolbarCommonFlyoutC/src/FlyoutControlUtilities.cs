@@ -130,8 +130,8 @@ namespace Microsoft.Msn.Toolbar.Common.FlyoutControl
 
             // Estimated length, e.g. 300 characters over 5 rows with a 3-row limit: 300 / (5 - 1)
             // = 75 per row, times 3 = 225 characters.
-            double num = textBlock.Text.Length / (maxNumberOfRows - 1);
-            int newTextLength = (int)((num) * scaledMax);
+            double charactersPerRow = textBlock.Text.Length / (maxNumberOfRows - 1);
+            int newTextLength = (int)((charactersPerRow) * scaledMax);
             StringBuilder textBlockString;
             // The estimate can exceed the text length; the whole text is kept then.
             if (newTextLength > textBlock.Text.Length)

@@ -34,26 +34,26 @@ namespace Microsoft.Msn.Msntb
 
         public int CountProfileItems()
         {
-            int num = 0;
+            int count = 0;
             // Nothing loaded counts as zero items.
             if (this.curProfileInfo == null)
             {
-                return num;
+                return count;
             }
             foreach (XElement element in this.curProfileInfo.Element("Profile").Elements("ProfileItem"))
             {
                 // Items whose value is an empty string are not counted.
                 if (!string.IsNullOrEmpty(element.Attribute("value").Value))
                 {
-                    num++;
+                    count++;
                 }
             }
-            return num;
+            return count;
         }
 
         public string GetValue(string profileName, string key)
         {
-            IEnumerable<XElement> enumerable;
+            IEnumerable<XElement> items;
             if (!string.IsNullOrEmpty(profileName))
             {
                 // Reload only when a different profile is requested. The cached document can hold
@@ -62,14 +62,14 @@ namespace Microsoft.Msn.Msntb
                 {
                     this.LoadProfile(profileName);
                 }
-                enumerable = from el in this.curProfileInfo.Root.Descendants("ProfileItem")
+                items = from el in this.curProfileInfo.Root.Descendants("ProfileItem")
                     where (string)el.Attribute("name") == key
                     select el;
                 // With duplicate keys the first item in document order wins. An empty profile name
                 // or a missing key gives an empty string.
-                if (enumerable.Count<XElement>() > 0)
+                if (items.Count<XElement>() > 0)
                 {
-                    return enumerable.First<XElement>().Attribute("value").Value;
+                    return items.First<XElement>().Attribute("value").Value;
                 }
             }
             return string.Empty;
@@ -93,10 +93,10 @@ namespace Microsoft.Msn.Msntb
                     this.LoadProfile(profileName);
                 }
                 // A profile counts as valid once at least one item has a non-empty value.
-                IEnumerable<XElement> enumerable = from el in this.curProfileInfo.Root.Descendants("ProfileItem")
+                IEnumerable<XElement> items = from el in this.curProfileInfo.Root.Descendants("ProfileItem")
                     where !string.IsNullOrEmpty((string)el.Attribute("value"))
                     select el;
-                if (enumerable.Count<XElement>() > 0)
+                if (items.Count<XElement>() > 0)
                 {
                     flag = true;
                 }
@@ -106,30 +106,30 @@ namespace Microsoft.Msn.Msntb
 
         public void LoadProfile(string profileName)
         {
-            string str = this.store.GetDecryptedStringValue("ProfileInfo", profileName, true);
+            string profileXml = this.store.GetDecryptedStringValue("ProfileInfo", profileName, true);
             // A profile that is missing or stored empty starts as a bare Profile root, so reads
             // and adds need no null checks.
-            if (string.IsNullOrEmpty(str))
+            if (string.IsNullOrEmpty(profileXml))
             {
-                str = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new object[] { new XElement("Profile") }).ToString();
+                profileXml = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new object[] { new XElement("Profile") }).ToString();
             }
-            this.curProfileInfo = XDocument.Parse(str);
+            this.curProfileInfo = XDocument.Parse(profileXml);
             this.curProfile = profileName;
         }
 
         private void LoadProfileNames()
         {
             this.profileNames.Clear();
-            string str = this.store.GetStringValue("ProfileInfo", "profilenames", true);
-            if (str != null)
+            string storedNames = this.store.GetStringValue("ProfileInfo", "profilenames", true);
+            if (storedNames != null)
             {
                 // Names are stored as one '|'-separated string. Empty segments are dropped, so
                 // "a||b|" gives a and b.
-                foreach (string str2 in str.Split(new char[] { '|' }))
+                foreach (string name in storedNames.Split(new char[] { '|' }))
                 {
-                    if (!string.IsNullOrEmpty(str2))
+                    if (!string.IsNullOrEmpty(name))
                     {
-                        this.profileNames.Add(str2);
+                        this.profileNames.Add(name);
                     }
                 }
             }
@@ -137,29 +137,29 @@ namespace Microsoft.Msn.Msntb
 
         public string LoadLastProfile()
         {
-            string stringValue = this.store.GetStringValue("ProfileInfo", "lastusedprofile", true);
-            if (string.IsNullOrEmpty(stringValue))
+            string lastProfile = this.store.GetStringValue("ProfileInfo", "lastusedprofile", true);
+            if (string.IsNullOrEmpty(lastProfile))
             {
                 return string.Empty;
             }
-            this.LoadProfile(stringValue);
-            return stringValue;
+            this.LoadProfile(lastProfile);
+            return lastProfile;
         }
 
         public string NewProfile()
         {
             // The GUID suffix keeps names unique and free of '|', so the name survives the split
             // when the list is reread.
-            string str = "profile-" + Guid.NewGuid().ToString();
+            string profileName = "profile-" + Guid.NewGuid().ToString();
             this.curProfileInfo = new XDocument(new XDeclaration("1.0", "utf-8", "yes"), new object[] { new XElement("Profile") });
-            this.curProfile = str;
+            this.curProfile = profileName;
             // Reread the stored names first so the new name is added to the current list, not to a
             // stale copy.
             this.LoadProfileNames();
-            this.profileNames.Add(str);
+            this.profileNames.Add(profileName);
             this.SaveProfileNames();
-            this.SaveProfile(str);
-            return str;
+            this.SaveProfile(profileName);
+            return profileName;
         }
 
         public void SaveProfile(string profileName)
@@ -172,13 +172,13 @@ namespace Microsoft.Msn.Msntb
 
         private void SaveProfileNames()
         {
-            string str = string.Empty;
-            foreach (string str2 in this.profileNames)
+            string storedNames = string.Empty;
+            foreach (string name in this.profileNames)
             {
                 // No separator goes before the first entry, so [a, b] is stored as "a|b".
-                str = str + ((str.Length > 0) ? "|" : string.Empty) + str2;
+                storedNames = storedNames + ((storedNames.Length > 0) ? "|" : string.Empty) + name;
             }
-            this.store.SetStringValue("ProfileInfo", "profilenames", str, true);
+            this.store.SetStringValue("ProfileInfo", "profilenames", storedNames, true);
         }
 
         public void SetValue(string profileName, string key, string value)
@@ -187,14 +187,14 @@ namespace Microsoft.Msn.Msntb
             {
                 this.LoadProfile(profileName);
             }
-            IEnumerable<XElement> enumerable = from el in this.curProfileInfo.Root.Descendants("ProfileItem")
+            IEnumerable<XElement> items = from el in this.curProfileInfo.Root.Descendants("ProfileItem")
                 where (string)el.Attribute("name") == key
                 select el;
             // Update the first matching item or append a new one. Changes stay in memory until
             // SaveProfile.
-            if (enumerable.Count<XElement>() > 0)
+            if (items.Count<XElement>() > 0)
             {
-                enumerable.First<XElement>().Attribute("value").Value = value;
+                items.First<XElement>().Attribute("value").Value = value;
             }
             else
             {
