@@ -19,7 +19,6 @@ namespace Microsoft.Msn.Msntb
     using Microsoft.Msn.PlatformExtension;
     using Microsoft.Msn.Toolbar.Common.FlyoutControl;
     using Microsoft.Msn.Toolbar.Common.ToolbarControls;
-    using ObsidianCommon;
 
     [CLSCompliant(false)]
     public partial class WeatherFlyout : UserControl
