@@ -301,7 +301,8 @@ namespace System.Windows.Threading
             this.IsEnabled = true;
             int myGeneration = ++this.generation;
             Dispatcher dispatcher = Dispatcher.Main;
-            long ms = Math.Max(1L, (long)this.interval.TotalMilliseconds);
+            // A tick never comes before its interval: Threading.Timer counts whole milliseconds and may fire up to one early.
+            long ms = Math.Max(1L, (long)Math.Ceiling(this.interval.TotalMilliseconds) + 1);
             int queued = 0;
             this.timer = new Timer(delegate
             {
