@@ -301,11 +301,18 @@ namespace System.Windows.Threading
             this.IsEnabled = true;
             int myGeneration = ++this.generation;
             Dispatcher dispatcher = Dispatcher.Main;
-            // A tick never comes before its interval: Threading.Timer counts whole milliseconds and may fire up to one early.
-            long ms = Math.Max(1L, (long)Math.Ceiling(this.interval.TotalMilliseconds) + 1);
+            long ms = Math.Max(1L, (long)Math.Ceiling(this.interval.TotalMilliseconds));
+            TimeSpan period = this.interval;
+            DateTime due = DateTime.UtcNow + period;
             int queued = 0;
             this.timer = new Timer(delegate
             {
+                // A tick never comes before its interval on the clock the program reads (DateTime.Now):
+                // Threading.Timer keeps its own coarser clock and may fire a few milliseconds early.
+                TimeSpan left;
+                while ((left = due - DateTime.UtcNow) > TimeSpan.Zero)
+                    Thread.Sleep((int)Math.Ceiling(left.TotalMilliseconds));
+                due = DateTime.UtcNow + period;
                 // One tick at a time in the queue: a slow UI thread skips ticks instead of piling them up.
                 if (Interlocked.CompareExchange(ref queued, 1, 0) != 0)
                     return;
