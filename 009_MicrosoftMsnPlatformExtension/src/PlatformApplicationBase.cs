@@ -44,6 +44,7 @@ namespace Microsoft.Msn.PlatformExtension
         /// Name of the method on the native app object to retrieve the platfom bridge script object from.
         /// </summary>
         private const string GetPlatformBridge = "GetPlatformBridge";
+        private const int ManifestOpenAttempts = 200;
 
         /// <summary>
         /// Single/static instance of the current app
@@ -694,8 +695,9 @@ namespace Microsoft.Msn.PlatformExtension
             using (PlatformStorageFile storage = PlatformApplicationBase.GetApplicationStorage(string.Empty))
             {
                 // An IOException leads to a retry after a random 5 to 15 ms pause, while the file
-                // may be in use. A missing manifest ends the loop with an empty dictionary.
-                while (true)
+                // may be in use; after ManifestOpenAttempts failures it reaches the caller. A missing
+                // manifest ends the loop with an empty dictionary.
+                for (int attempt = 1; ; attempt++)
                 {
                     try
                     {
@@ -712,6 +714,10 @@ namespace Microsoft.Msn.PlatformExtension
                     }
                     catch (IOException)
                     {
+                        if (attempt >= ManifestOpenAttempts)
+                        {
+                            throw;
+                        }
                         Thread.Sleep(new Random().Next(5, 15));
                     }
                 }

@@ -62,17 +62,17 @@
             #region Constructor
 
             /// <summary>
-            /// If nativeObj is null, no fields are set, so every call that needs the client does
-            /// nothing and bingRewardsEvents stays null.
+            /// If nativeObj is null, only the events object is set, so every call that needs the
+            /// client does nothing.
             /// </summary>
             public BRClient(ScriptObject nativeObj, BingRewardsEvents bingRewardsEvents, int buttonPosition, string toolbarLocale)
             {
+                this.bingRewardsEvents = bingRewardsEvents;
                 if (nativeObj != null)
                 {
                     this.client = nativeObj;
                     this.buttonPosition = buttonPosition;
                     this.toolbarLocale = toolbarLocale;
-                    this.bingRewardsEvents = bingRewardsEvents;
                 }
             }
 
@@ -141,14 +141,14 @@
                     PlatformApplicationBase.StateManager.ToolbarVisible += new Action<bool>(ToolbarVisible);
                     PlatformApplicationBase.StateManager.ToolbarHidden += new Action<bool>(ToolbarHidden);  
 
+                    // The toolbar is assumed visible until the state events raised from
+                    // registration on say otherwise.
+                    this.IsToolbarVisible = true;
+
                     if (PlatformApplicationBase.StateManager.ActiveSession != null && PlatformApplicationBase.StateManager.ActiveSession.Browser != null)
                     {
                         this.RegisterBrowserEvents();
                     } 
-
-                    // The toolbar is assumed visible once registered. Later ToolbarHidden and
-                    // ToolbarVisible events update it.
-                    this.IsToolbarVisible = true;
                 }                
                 catch (InvalidOperationException)
                 {
@@ -198,8 +198,6 @@
                 PlatformApplicationBase.StateManager.ToolbarVisible -= new Action<bool>(ToolbarVisible);
                 PlatformApplicationBase.StateManager.ToolbarHidden -= new Action<bool>(ToolbarHidden);
                 
-                // This throws if the constructor got a null native object, because
-                // bingRewardsEvents was then never assigned.
                 this.bingRewardsEvents.BingRewardsHeadersChanged -= new BingRewardsEvents.BingRewardsEventHandler(this.BingRewardsHeadersChanged);
 
                 if (this.client != null)
@@ -577,8 +575,8 @@
                         brHeader = (string)this.client.Invoke("GetHeader");
                     }
 
-                    // An empty header turns headers off for the domain, but leaves the cached
-                    // value. If the same header comes back later, it is skipped as unchanged.
+                    // An empty header turns headers off for the domain and drops the cached value,
+                    // so the same header coming back later is injected again.
                     if (!String.IsNullOrEmpty(brHeader))
                     {
                         string existingHeader = null;
@@ -599,6 +597,7 @@
                     }
                     else
                     {
+                        this.stateDictionary.Remove(session.SessionId);
                         this.EnableHeaders(session.Browser, false);
                     }
                 }

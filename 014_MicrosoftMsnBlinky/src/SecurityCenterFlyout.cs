@@ -176,7 +176,11 @@ namespace Microsoft.Msn.Blinky
             }
             Logging.Instance.FlushClickStream();
             this.flyoutWindow.Close -= new WindowObject.CloseWindow(ClosePopUp);
-            WindowEvents.Instance.MouseWheel -= new WindowEvents.MouseWheelHandler(this.secContent.MouseWheelEventHandler);
+            // secContent is still null when the flyout closes before InitializeContent has run.
+            if (this.secContent != null)
+            {
+                WindowEvents.Instance.MouseWheel -= new WindowEvents.MouseWheelHandler(this.secContent.MouseWheelEventHandler);
+            }
             WindowEvents.Instance.WindowDeactivated -= this.deactivatedHandler;
             FlyoutMgr.CloseOpenedFlyout();
 

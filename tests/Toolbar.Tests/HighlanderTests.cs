@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using Xunit;
 
 namespace Toolbar.Tests
@@ -16,6 +17,17 @@ namespace Toolbar.Tests
             Assert.True(shell.Until(() => shell.Output.Contains("heard HighlanderEventNode HighlanderEventNamespace 1: 1000")));
             Assert.Contains("heard HighlanderEventNode HighlanderEventNamespace 1: 100\n", shell.Output.Replace("\r", ""));
             Assert.Contains("no errors", shell.Host.Execute("errors"));
+        }
+
+        [Fact]
+        public void ManifestThatStaysLockedFailsTheStartInsteadOfHangingIt()
+        {
+            using ShellHost shell = new ShellHost();
+            FileStream locked = new FileStream(Path.Combine(shell.Profile, "AppManager", "CM.xml"), FileMode.Open, FileAccess.Read, FileShare.None);
+            using Timer release = new Timer(_ => locked.Dispose(), null, 20000, Timeout.Infinite);
+            shell.Start();
+            Assert.True(shell.Until(() => shell.Host.Execute("errors").Contains("IOException: Failed on open file: \\AppManager\\CM.xml")));
+            locked.Dispose();
         }
 
         [Fact]

@@ -105,6 +105,24 @@ namespace Toolbar.Tests
             Assert.True(shell.Until(() => shell.Host.Execute("tree toolbar").Contains("#buttonTitle \"1300\"")));
         }
 
+        [Fact]
+        public void HeaderThatComesBackAfterBeingEmptyIsAddedAgain()
+        {
+            const string Added = "tab 1: AddRequestHeaders(X-SearchRewards, h1)";
+            using ShellHost shell = Start("<RewardsClient State=\"4\" Tickets=\"5\" Header=\"h1\" Domain=\"search.example\" />");
+            Assert.True(shell.Until(() => shell.Output.Contains(Added)));
+
+            foreach (string header in new[] { "", "h1" })
+            {
+                shell.WebFile("http://rewards.example/client.xml", "<RewardsClient State=\"4\" Tickets=\"5\" Header=\"" + header + "\" Domain=\"search.example\" />");
+                shell.Host.Execute("rewards");
+                shell.Host.Execute("event BINGREWARDS_EVENTS_NODE BINGREWARDS_EVENTS 10002 10002 changed");
+                shell.Host.Execute("wait 100");
+            }
+            Assert.True(shell.Until(() => shell.Output.Split(Added).Length == 3));
+            Assert.Contains("tab 1: AddDomains(False, search.example)", shell.Output);
+        }
+
         [Theory]
         [InlineData(ClientState.Error, "BRCClientError")]
         [InlineData(ClientState.SoftRebootRequired, "BRCClientError")]
