@@ -44,6 +44,10 @@ namespace Microsoft.Msn.PlatformExtension
         /// Name of the method on the native app object to retrieve the platfom bridge script object from.
         /// </summary>
         private const string GetPlatformBridge = "GetPlatformBridge";
+
+        /// <summary>
+        /// How many times GetClientInfo tries to open a manifest that is in use.
+        /// </summary>
         private const int ManifestOpenAttempts = 200;
 
         /// <summary>

@@ -141,8 +141,8 @@
                     PlatformApplicationBase.StateManager.ToolbarVisible += new Action<bool>(ToolbarVisible);
                     PlatformApplicationBase.StateManager.ToolbarHidden += new Action<bool>(ToolbarHidden);  
 
-                    // The toolbar is assumed visible until the state events raised from
-                    // registration on say otherwise.
+                    // The toolbar is assumed visible until a ToolbarHidden or ToolbarVisible event,
+                    // which registering may raise at once, says otherwise.
                     this.IsToolbarVisible = true;
 
                     if (PlatformApplicationBase.StateManager.ActiveSession != null && PlatformApplicationBase.StateManager.ActiveSession.Browser != null)
